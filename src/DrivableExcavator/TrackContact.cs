@@ -4,7 +4,7 @@ using BelneTro.SotfCommon;
 using BepInEx.Logging;
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.Attributes;
-using Fittings;
+using static DrivableExcavator.Fittings;
 using UnityEngine;
 
 // Trigger volumes on the excavator's collision boxes. While the machine moves, what it runs into is

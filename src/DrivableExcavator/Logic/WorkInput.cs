@@ -1,3 +1,5 @@
+using System;
+
 // The work-mode rule: which joints the turn and throttle inputs move, given which part is held.
 namespace DrivableExcavator.Logic
 {

@@ -1,0 +1,90 @@
+// The host's part for the stand-in game: it enters a game (the stand-in world), loads the
+// plug-in as BepInEx loads it, and runs the engine's frames on commands read from standard input,
+// one a line. After each run it prints one line an excavator; the log lines print as they come.
+// The commands are listed in README.md.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Unity.IL2CPP;
+using Sons.Gameplay;
+using Sons.StandIn;
+using UnityEngine;
+
+var configFolder = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "DrivableExcavator-example", "config");
+Paths.SetConfigPath(configFolder);
+Console.WriteLine($"config folder: {Paths.ConfigPath}");
+
+// As BepInEx: every BasePlugin with a BepInPlugin attribute in the plug-in's assembly is made and
+// loaded.
+var mod = Assembly.Load("DrivableExcavator");
+BasePlugin plugin = null;
+foreach (var type in mod.GetTypes().Where(t => typeof(BasePlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() != null))
+{
+    plugin = (BasePlugin)Activator.CreateInstance(type);
+    plugin.Load();
+}
+World.Enter();
+
+float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    var w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    if (w.Length == 0 || w[0].StartsWith('#')) continue;
+    try
+    {
+        switch (w[0])
+        {
+            case "run": Engine.Run(F(w[1])); State(); break;
+            case "state": State(); break;
+            case "walk": World.WalkTo(F(w[1]), F(w[2])); break;
+            case "sit": Console.WriteLine(World.Sit() is int slot && slot >= 0 ? $"sitting in seat {slot}" : "no free seat within reach"); break;
+            case "out": World.GetOut(); break;
+            case "drive": World.Controls(F(w[1]), F(w[2]), w.Contains("brake"), w.Contains("boost")); break;
+            case "set": Set(w[1], string.Join(' ', w.Skip(2))); break;
+            case "quit": World.Quit(); Console.WriteLine("in the menu"); break;
+            case "enter": World.Enter(); Console.WriteLine("game entered"); break;
+            case "exit": return;
+            default: Console.WriteLine($"unknown command '{w[0]}' (see README.md)"); break;
+        }
+    }
+    catch (Exception e) when (e is IndexOutOfRangeException or FormatException) { Console.WriteLine($"'{line}': {e.Message}"); }
+}
+
+// A setting changed as the settings page changes it: Section.Key value.
+void Set(string name, string value)
+{
+    int dot = name.IndexOf('.');
+    ConfigEntryBase entry;
+    try { entry = plugin.Config[name[..dot], name[(dot + 1)..]]; }
+    catch (Exception) { Console.WriteLine($"no setting '{name}' (Section.Key)"); return; }
+    entry.SetSerializedValue(value);
+    Console.WriteLine($"[{entry.Definition.Section}] {entry.Definition.Key} = {entry.GetSerializedValue()}");
+}
+
+// One line an excavator: where it stands, its heading, speed, cab, boom, arm and bucket angles
+// against their rest, and who sits in it.
+void State()
+{
+    Console.WriteLine($"t={Time.time:0.00}s player at {Show(TheForest.Utils.LocalPlayer.Transform?.position)}");
+    foreach (var cart in UnityEngine.Object.FindObjectsOfType<GolfCartController>())
+    {
+        var t = cart.transform;
+        var model = t.Find("ExcavatorA");
+        string Angle(string part, Func<Vector3, float> pick) =>
+            model?.GetComponentsInChildren<Transform>(true).FirstOrDefault(p => p.name == part) is Transform p
+                ? $"{pick(World.FromRest(p)) + 0f:0.0}" : "-";
+        float Signed(float a) => MathF.Round(a > 180f ? a - 360f : a, 1);
+        var seats = string.Join(", ", cart.Seated.Select((who, i) => who == null ? null : $"{(i == cart.GetDriverSlotIndex() ? "driver" : "seat " + i)}={who}").Where(s => s != null));
+        Console.WriteLine($"{cart.name}: at {Show(t.position)} heading {t.eulerAngles.y:0.0} speed {cart._rigidbody.velocity.magnitude:0.00} m/s"
+            + $" cab {Angle("ExcavatorAMainExcavatorMeshLOD0", e => Signed(e.y))} boom {Angle("ExcavatorABoomMeshLOD0", e => -Signed(e.x))}"
+            + $" arm {Angle("ExcavatorAArmMeshLOD0", e => Signed(e.x))} bucket {Angle("ExcavatorABucketMeshLOD0", e => Signed(e.x))}"
+            + $" seats: {(seats.Length > 0 ? seats : "empty")}");
+    }
+}
+
+static string Show(Vector3? v) => v is Vector3 p ? $"({p.x:0.00}, {p.y:0.00}, {p.z:0.00})" : "none (menu)";

@@ -1,0 +1,105 @@
+// Stand-in for the game's golf cart (Sons.Gameplay.GolfCartController and its seat prompts), not the
+// game's code: the fields the mod reads, seats that players sit in and get out of, and a plain
+// drive: the body kept on the ground by its wheels' springs, moved by throttle, steer, hand brake
+// and boost with the cart's mass, force and top speed.
+using System.Collections.Generic;
+using Il2CppInterop.Runtime.InteropTypes.Arrays;
+using UnityEngine;
+
+namespace Sons.Gameplay;
+
+public class GolfCartController : MonoBehaviour
+{
+    public WheelCollider _frontLeftWheelCollider, _frontRightWheelCollider, _rearLeftWheelCollider, _rearRightWheelCollider;
+    public Il2CppReferenceArray<Transform> _playerLocatorEnds, _playerLocatorStarts, _disconnectPlayerLocators;
+    public Il2CppReferenceArray<GolfCartSeatInteraction> _playerInteractions;
+    public Transform _steeringWheelCtrl;
+    public Il2CppSystem.Collections.Generic.List<GameObject> _enemyKnockdownDamageColliders, _smallDamageColliders,
+        _playerKnockdownDamageColliders, _playerSmallDamageColliders;
+    public GameObject _bushBreakerObject;
+    public Rigidbody _rigidbody;
+    /// <summary>Pulling force at full throttle, newtons; the top speed, m/s; the speed a push by hand gives, m/s times the cart's mass.</summary>
+    public float _motorForce = 6000f, _maxSpeed = 14f, _boostFactor = 1.3f, _brakeForce = 8000f, _pushImpulse = 3000f;
+    public int _driverSlot;
+
+    /// <summary>The driver's controls, set by the game's input while someone drives: -1 to 1.</summary>
+    public float Throttle, Steer;
+    public bool HandBrake, Boost;
+
+    /// <summary>Who sits in each slot, null where nobody does.</summary>
+    public readonly string[] Seated = new string[4];
+
+    public int GetDriverSlotIndex() => _driverSlot;
+
+    /// <summary>Puts a player on a seat: at its locator, following it.</summary>
+    public bool Sit(int slot, Transform player, string who)
+    {
+        if (slot < 0 || slot >= Seated.Length || Seated[slot] != null) return false;
+        Seated[slot] = who;
+        player.SetParent(_playerLocatorEnds[slot], false);
+        player.localPosition = Vector3.zero;
+        player.localRotation = Quaternion.identity;
+        return true;
+    }
+
+    /// <summary>Takes a player off a seat and puts him at its get-out locator.</summary>
+    public void GetOut(int slot, Transform player)
+    {
+        Seated[slot] = null;
+        var to = _playerLocatorStarts[slot];
+        player.SetParent(null, false);
+        player.position = to.position;
+        player.rotation = Quaternion.Euler(0f, to.rotation.eulerAngles.y, 0f);
+        Throttle = Steer = 0f;
+        HandBrake = Boost = false;
+    }
+
+    /// <summary>A push by hand: the same impulse on any cart, shared out over its mass.</summary>
+    public void PushByHand(Vector3 direction) => _rigidbody.AddForce(direction.normalized * _pushImpulse, ForceMode.Impulse);
+
+    private void FixedUpdate()
+    {
+        if (_rigidbody == null || _rigidbody.isKinematic) return;
+        float dt = Time.fixedDeltaTime;
+        var t = transform;
+        // The springs hold the body on the ground under it, level across, its heading kept.
+        var terrain = Terrain.activeTerrain;
+        float ground = terrain != null ? terrain.SampleHeight(t.position) : 0f;
+        var p = t.position;
+        var v = _rigidbody.velocity;
+        if (p.y <= ground + 0.01f)
+        {
+            t.position = new Vector3(p.x, ground, p.z);
+            v.y = Mathf.Max(v.y, 0f);
+            _rigidbody.angularVelocity = new Vector3(0f, _rigidbody.angularVelocity.y, 0f);
+            t.rotation = Quaternion.Euler(0f, t.rotation.eulerAngles.y, 0f);
+            // gravity is carried by the wheels
+            v.y += -Physics.gravity.y * dt;
+        }
+        // The drive along the cart's forward: throttle pulls toward the top speed, the hand brake and
+        // a released throttle slow it, boost raises the top speed.
+        var forward = t.forward;
+        float speed = Vector3.Dot(v, forward);
+        float top = _maxSpeed * (Boost ? _boostFactor : 1f);
+        float force = 0f;
+        if (HandBrake || Mathf.Abs(Throttle) < 0.01f) force = -Mathf.Sign(speed) * Mathf.Min(_brakeForce * (HandBrake ? 1f : 0.3f), Mathf.Abs(speed) * _rigidbody.mass / dt);
+        else if (Mathf.Abs(speed) < top || Mathf.Sign(speed) != Mathf.Sign(Throttle)) force = Throttle * _motorForce;
+        float newSpeed = speed + force / _rigidbody.mass * dt;
+        if (!HandBrake && Mathf.Abs(Throttle) >= 0.01f && Mathf.Abs(newSpeed) > top && Mathf.Abs(newSpeed) > Mathf.Abs(speed)) newSpeed = Mathf.Sign(newSpeed) * Mathf.Max(top, Mathf.Abs(speed));
+        // sideways slip is taken out by the tyres
+        _rigidbody.velocity = forward * newSpeed + Vector3.up * v.y;
+        // the front wheels steer: the turn rate follows the speed over the wheelbase
+        float wheelbase = _frontLeftWheelCollider != null && _rearLeftWheelCollider != null
+            ? Mathf.Max(0.5f, Mathf.Abs(_frontLeftWheelCollider.center.z - _rearLeftWheelCollider.center.z)) : 1.9f;
+        float yawRate = newSpeed / wheelbase * Mathf.Tan(Steer * 30f * Mathf.Deg2Rad);
+        _rigidbody.angularVelocity = new Vector3(0f, yawRate, 0f);
+        foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = Steer * 30f;
+    }
+}
+
+/// <summary>A seat's sit prompt: the player near it can use it to sit on that seat.</summary>
+public class GolfCartSeatInteraction : MonoBehaviour
+{
+    public GolfCartController _cart;
+    public int _slot;
+}

@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine's MeshTopology, not the real engine: how a sub-mesh's indices make
+// primitives, with Unity's values.
+namespace UnityEngine;
+
+public enum MeshTopology
+{
+    Triangles = 0,
+    Quads = 2,
+    Lines = 3,
+    LineStrip = 4,
+    Points = 5,
+}

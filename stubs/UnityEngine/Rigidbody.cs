@@ -1,0 +1,60 @@
+// Stand-in for UnityEngine.Rigidbody, not the real engine: a body with mass, velocity and spin that
+// the engine's physics step moves, and forces gathered until that step.
+namespace UnityEngine;
+
+public sealed class Rigidbody : Component
+{
+    private Vector3 _force, _torque;
+
+    public float mass { get; set; } = 1f;
+    public Vector3 velocity { get; set; }
+    public Vector3 angularVelocity { get; set; }
+    public Vector3 centerOfMass { get; set; }
+    public bool isKinematic { get; set; }
+    public bool useGravity { get; set; } = true;
+    public float drag { get; set; }
+    public float angularDrag { get; set; } = 0.05f;
+    public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+    public Vector3 position { get => transform.position; set => transform.position = value; }
+    public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+
+    public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+    {
+        if (mode == ForceMode.Impulse) velocity += force / mass;
+        else if (mode == ForceMode.VelocityChange) velocity += force;
+        else if (mode == ForceMode.Acceleration) _force += force * mass;
+        else _force += force;
+    }
+
+    public void AddForceAtPosition(Vector3 force, Vector3 at, ForceMode mode = ForceMode.Force)
+    {
+        AddForce(force, mode);
+        var torque = Vector3.Cross(at - worldCenterOfMass, force);
+        if (mode == ForceMode.Impulse) angularVelocity += torque / Inertia;
+        else _torque += torque;
+    }
+
+    public Vector3 GetPointVelocity(Vector3 at) => velocity + Vector3.Cross(angularVelocity, at - worldCenterOfMass);
+
+    public void MovePosition(Vector3 p) => transform.position = p;
+    public void MoveRotation(Quaternion r) => transform.rotation = r;
+
+    // A body's resistance to turning, taken as that of a 2 m ball of its mass.
+    private float Inertia => mass * 0.4f;
+
+    /// <summary>One physics step: gathered forces and gravity change the velocity, the velocity moves the body.</summary>
+    internal void Step(float dt)
+    {
+        if (isKinematic) { _force = _torque = Vector3.zero; return; }
+        velocity += ((useGravity ? Physics.gravity * mass : Vector3.zero) + _force) / mass * dt;
+        velocity *= 1f / (1f + drag * dt);
+        angularVelocity += _torque / Inertia * dt;
+        angularVelocity *= 1f / (1f + angularDrag * dt);
+        _force = _torque = Vector3.zero;
+        transform.position += velocity * dt;
+        float turn = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
+        if (turn > 0f) transform.rotation = Quaternion.AngleAxis(turn, angularVelocity.normalized) * transform.rotation;
+    }
+}
+
+public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BepInEx;
+using HarmonyLib;
+using Sons.StandIn;
+using UnityEngine;
+using Xunit;
+
+// The tests share the engine's one world and the mod's settings, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DrivableExcavator.Tests;
+
+/// <summary>Starts the game as the example does: a new config folder, the plug-in loaded as BepInEx loads it, a game entered.</summary>
+internal static class Host
+{
+    internal static readonly List<string> Log = new();
+
+    static Host()
+    {
+        BepInEx.Logging.Logger.Console = false;
+        BepInEx.Logging.Logger.LogWritten += (_, _, message) => Log.Add(message);
+    }
+
+    /// <summary>The config file's text (if given) is in place before the plug-in loads.</summary>
+    internal static Plugin Start(string config = null, string folder = null, bool enter = true)
+    {
+        World.Quit();
+        Engine.Reset();
+        FMOD_StudioSystem.Reset();
+        new Harmony("galteno.sotf.drivableexcavator").UnpatchAll("galteno.sotf.drivableexcavator");
+        folder ??= Path.Combine(Path.GetTempPath(), "DrivableExcavator-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        if (config != null) File.WriteAllText(Path.Combine(folder, "galteno.sotf.drivableexcavator.cfg"), config);
+        Paths.SetConfigPath(folder);
+        Log.Clear();
+        var plugin = new Plugin();
+        plugin.Load();
+        if (enter) World.Enter();
+        return plugin;
+    }
+
+    /// <summary>Entered, and past the first search for the excavators.</summary>
+    internal static Plugin Found(string config = null)
+    {
+        var plugin = Start(config);
+        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        return plugin;
+    }
+}

@@ -45,6 +45,9 @@ while ((line = Console.ReadLine()) != null)
             case "sit": Console.WriteLine(World.Sit() is int slot && slot >= 0 ? $"sitting in seat {slot}" : "no free seat within reach"); break;
             case "out": World.GetOut(); break;
             case "drive": World.Controls(F(w[1]), F(w[2]), w.Contains("brake"), w.Contains("boost")); break;
+            case "mouse": World.Mouse(w[1] == "1", w[2] == "1", F(w[3]), F(w[4])); break;
+            case "screen": Screen(w[1]); break;
+            case "fearoff": foreach (var fear in UnityEngine.Object.FindObjectsOfType<Sons.Ai.Vail.StimuliTypes.ScaryObject>()) if (fear.name == "DrivableExcavatorFear") fear.enabled = false; break;
             case "set": Set(w[1], string.Join(' ', w.Skip(2))); break;
             case "quit": World.Quit(); Console.WriteLine("in the menu"); break;
             case "enter": World.Enter(); Console.WriteLine("game entered"); break;
@@ -79,12 +82,28 @@ void State()
             model?.GetComponentsInChildren<Transform>(true).FirstOrDefault(p => p.name == part) is Transform p
                 ? $"{pick(World.FromRest(p)) + 0f:0.0}" : "-";
         float Signed(float a) => MathF.Round(a > 180f ? a - 360f : a, 1);
-        var seats = string.Join(", ", cart.Seated.Select((who, i) => who == null ? null : $"{(i == cart.GetDriverSlotIndex() ? "driver" : "seat " + i)}={who}").Where(s => s != null));
+        var seats = string.Join(", ", cart._seatedPlayers.Select((who, i) => who == null ? null : $"{(i == cart.GetDriverSlotIndex() ? "driver" : "seat " + i)}={who}").Where(s => s != null));
         Console.WriteLine($"{cart.name}: at {Show(t.position)} heading {t.eulerAngles.y:0.0} speed {cart._rigidbody.velocity.magnitude:0.00} m/s"
             + $" cab {Angle("ExcavatorAMainExcavatorMeshLOD0", e => Signed(e.y))} boom {Angle("ExcavatorABoomMeshLOD0", e => -Signed(e.x))}"
             + $" arm {Angle("ExcavatorAArmMeshLOD0", e => Signed(e.x))} bucket {Angle("ExcavatorABucketMeshLOD0", e => Signed(e.x))}"
             + $" seats: {(seats.Length > 0 ? seats : "empty")}");
     }
+    var sounds = FMOD_StudioSystem.Playing.Select(p => p.Path.Split('/').Last()).Concat(UnityEngine.Object.FindObjectsOfType<FMODUnity.StudioEventEmitter>().Where(e => e.Playing).Select(e => e.EventPath.Split('/').Last()));
+    Console.WriteLine($"playing: {string.Join(", ", sounds.GroupBy(n => n).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key))}");
+}
+
+// The cab screen's picture of the excavator nearest to the player, as a PPM file (its rows top first).
+void Screen(string file)
+{
+    var at = TheForest.Utils.LocalPlayer.Transform?.position ?? Vector3.zero;
+    var quad = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "DrivableExcavatorScreen").OrderBy(r => Vector3.Distance(r.transform.position, at)).FirstOrDefault();
+    if (quad?.sharedMaterial.GetTexture("_MainTex") is not Texture2D texture) { Console.WriteLine("no cab screen"); return; }
+    var rgba = texture.GetRawTextureData();
+    using var ppm = File.Create(file);
+    ppm.Write(System.Text.Encoding.ASCII.GetBytes($"P6 {texture.width} {texture.height} 255\n"));
+    for (int y = texture.height - 1; y >= 0; y--)
+        for (int x = 0; x < texture.width; x++) ppm.Write(rgba, (y * texture.width + x) * 4, 3);
+    Console.WriteLine($"cab screen written to {file}");
 }
 
 static string Show(Vector3? v) => v is Vector3 p ? $"({p.x:0.00}, {p.y:0.00}, {p.z:0.00})" : "none (menu)";

@@ -55,9 +55,6 @@ public class ExcavatorsTests
         Assert.Equal(cart.transform, d.Model.parent);
         Assert.Equal(new Vector3(0f, 0.5f, 0f), d.Model.localPosition);
         Assert.All(Enumerable.Range(0, cart.transform.childCount).Select(cart.transform.GetChild).Where(t => t != d.Model).SelectMany(t => t.GetComponentsInChildren<Renderer>(true)), r => Assert.False(r.enabled));
-        // The model's own convex pieces collide instead of the game's boxes.
-        Assert.Equal(7, d.Shapes.Count);
-        Assert.All(d.Model.GetComponentsInChildren<BoxCollider>(true).Where(b => !b.isTrigger), b => Assert.False(b.enabled));
         // The driver sits in the cab, 0.5 m over its floor (the golf cart's seat height); the first
         // passenger beside the boom, on the body's front edge.
         var cab = d.Seating.Cab;
@@ -79,6 +76,10 @@ public class ExcavatorsTests
         Assert.Equal(0, World.Sit());
         Engine.Run(1f);
         AssertNear(cart._playerLocatorEnds[0].position, TheForest.Utils.LocalPlayer.Transform.position);
+        // Driven here, the model's own convex pieces collide instead of the game's boxes.
+        Assert.Equal(7, d.Shapes.Count);
+        Assert.All(d.Shapes, s => Assert.True(s.Collider.enabled));
+        Assert.All(d.Model.GetComponentsInChildren<BoxCollider>(true).Where(b => !b.isTrigger), b => Assert.False(b.enabled));
     }
 
     [Fact]

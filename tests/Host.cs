@@ -41,6 +41,17 @@ internal static class Host
         return plugin;
     }
 
+    /// <summary>Entered, past the search, and the player in the driver's seat of the first excavator.</summary>
+    internal static Excavators.Drivable Driving(string config = null)
+    {
+        Found(config);
+        var d = Excavators.Made[0];
+        var door = d.Cart._playerInteractions[0].transform.position;
+        World.WalkTo(door.x, door.z);
+        Assert.Equal(0, World.Sit());
+        return d;
+    }
+
     /// <summary>Entered, and past the first search for the excavators.</summary>
     internal static Plugin Found(string config = null)
     {

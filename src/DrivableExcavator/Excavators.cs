@@ -12,7 +12,7 @@ namespace DrivableExcavator;
 // The manager on the mod's holder: it finds the world's excavators once a game is entered, makes
 // each one the game loads near the player drivable, and keeps the list of those made, for the
 // settings that change them all at once.
-public class Excavators : MonoBehaviour
+public partial class Excavators : MonoBehaviour
 {
     /// <summary>The world's group of excavators: its children are the standing excavators.</summary>
     internal const string GroupName = "ExcavatorGroup";
@@ -40,8 +40,22 @@ public class Excavators : MonoBehaviour
         internal List<Fittings.Shape> Shapes;
         internal ModelRig Rig;
         internal GameObject Fear;
+        // The model's own solid colliders, which the shape replaces while it is driven here.
+        internal Collider[] Boxes;
+        internal CabScreen Screen;
+        internal List<TrackBelt> Belts;
+        internal readonly Sounds Sounds = new();
+        internal readonly MouseStick Stick = new();
+        internal readonly ScreenState Shown = new();
+        internal Joints Pose;
+        // Forward speed after the last hold, turn rate in degrees a second, the speed the screen shows.
+        internal float Speed, TurnRate, ShownSpeed;
+        // When the game switched the fear off, -1 while it is on.
+        internal float FearOff = -1f;
+        // The pose is written on the first frame; the driver was in the seat on the last one.
+        internal bool Posed = true, WasDriven;
         // The golf cart's own values, which every tuning starts from.
-        internal float Mass, Force, Brake, Push;
+        internal float Mass, Force, Brake, Push, MaxSpeed;
         internal Vector3 CenterOfMass;
         internal (Vector3 Center, JointSpring Spring)[] Wheels;
     }
@@ -68,6 +82,7 @@ public class Excavators : MonoBehaviour
             _scanAt = Time.time + Plugin.ScanSeconds.Value;
         }
         if (_group == null && Time.time >= _scanAt) Scan();
+        Look();
     }
 
     // Looks for the world's group of excavators; not found, it tries again ScanSeconds later.
@@ -97,6 +112,7 @@ public class Excavators : MonoBehaviour
     {
         _inGame = false;
         _group = null;
+        foreach (var d in _made) d.Sounds.Stop();
         _made.Clear();
         ModLog.Trace("Excavator: game left, the next game searches again");
     }
@@ -142,10 +158,13 @@ public class Excavators : MonoBehaviour
         model.localRotation = Quaternion.Euler(0f, Plugin.ModelYaw.Value, 0f);
 
         var d = new Drivable { Cart = cart, Model = model };
+        d.Boxes = Array.FindAll(model.GetComponentsInChildren<Collider>(true), c => !c.isTrigger && c.enabled);
         d.Shapes = Plugin.ModelCollides.Value ? Fittings.Shapes(model) : new List<Fittings.Shape>();
         d.Contact = Fittings.Fit(cart, model, d.Shapes, out d.Seating, d.Zones);
         d.Rig = new ModelRig(model);
         if (Plugin.ScareCreatures.Value) d.Fear = Fittings.Fear(model);
+        d.Screen = CabScreen.Make(d.Seating?.Cab);
+        d.Belts = TrackBelt.For(cart.transform, model);
 
         // The golf cart's own physics, kept so that every tuning starts from them.
         var body = cart._rigidbody;
@@ -153,6 +172,7 @@ public class Excavators : MonoBehaviour
         d.Force = cart._motorForce;
         d.Brake = cart._brakeForce;
         d.Push = cart._pushImpulse;
+        d.MaxSpeed = cart._maxSpeed;
         d.CenterOfMass = body.centerOfMass;
         var wheels = Wheels(cart);
         d.Wheels = new (Vector3, JointSpring)[wheels.Length];

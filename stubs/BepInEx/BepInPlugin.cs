@@ -1,5 +1,5 @@
 // Stand-in for BepInEx's BepInPlugin attribute (BepInEx 6), not the real library: the plug-in's
-// GUID, name and version, read by BasePlugin's constructor as BepInEx's loader does.
+// GUID, name and version, read by BasePlugin's constructor.
 using System;
 
 namespace BepInEx;
@@ -7,9 +7,6 @@ namespace BepInEx;
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
 public class BepInPlugin : Attribute
 {
-    /// <param name="GUID">Unique id of the plug-in; names its config file GUID.cfg.</param>
-    /// <param name="Name">Shown name; names its log source.</param>
-    /// <param name="Version">"1.2.3"-like text; null here when it does not parse.</param>
     public BepInPlugin(string GUID, string Name, string Version)
     {
         this.GUID = GUID;

@@ -11,9 +11,6 @@ public abstract class ConfigEntryBase
     protected internal ConfigEntryBase(Type settingType, ConfigFile configFile, ConfigDefinition definition,
                                        ConfigDescription description, object defaultValue)
     {
-        if (!ConfigValue.Supported(settingType))
-            throw new ArgumentException($"Type {settingType} is not supported by the config system. Supported types: "
-                                        + "string, bool, enums and the number types", nameof(settingType));
         SettingType = settingType;
         ConfigFile = configFile;
         Definition = definition;
@@ -27,16 +24,11 @@ public abstract class ConfigEntryBase
     public Type SettingType { get; }
     public object DefaultValue { get; }
 
-    /// <summary>The value as an object; setting it behaves as setting Value.</summary>
     public abstract object BoxedValue { get; set; }
 
-    /// <summary>The value as the file holds it.</summary>
     public string GetSerializedValue() => ConfigValue.Write(BoxedValue, SettingType);
 
-    /// <summary>
-    /// Sets the value from text as the file holds it. Text that does not parse leaves the value as
-    /// it is and writes a warning to the log, as BepInEx does.
-    /// </summary>
+    /// <summary>Text that does not parse leaves the value as it is and writes a warning, as BepInEx does.</summary>
     public void SetSerializedValue(string value)
     {
         object parsed;
@@ -50,9 +42,6 @@ public abstract class ConfigEntryBase
         BoxedValue = parsed;
     }
 
-    /// <summary>Raises the file's SettingChanged and saves the file if it saves on change.</summary>
-    protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
-
     // The lines above "Key = value" in the file.
     internal void WriteDescription(TextWriter w)
     {
@@ -60,9 +49,7 @@ public abstract class ConfigEntryBase
             w.WriteLine("## " + Description.Description.Replace("\r\n", "\n").Replace("\n", "\n## "));
         w.WriteLine("# Setting type: " + SettingType.Name);
         w.WriteLine("# Default value: " + ConfigValue.Write(DefaultValue, SettingType));
-        if (Description.AcceptableValues != null)
-            w.WriteLine(Description.AcceptableValues.ToDescriptionString());
-        else if (SettingType.IsEnum)
+        if (SettingType.IsEnum)
             w.WriteLine("# Acceptable values: " + string.Join(", ", Enum.GetNames(SettingType)));
     }
 }
@@ -74,25 +61,20 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
     internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description)
         : base(typeof(T), configFile, definition, description, defaultValue)
     {
-        _value = Clamp(defaultValue);
+        _value = defaultValue;
     }
 
-    /// <summary>Raised after Value changes to a different value (sender: the entry).</summary>
     public event EventHandler SettingChanged;
 
-    /// <summary>
-    /// Setting a different value raises the file's SettingChanged, saves the file when
-    /// SaveOnConfigSet is true, then raises this entry's SettingChanged. The same value does nothing.
-    /// </summary>
+    /// <summary>A different value saves the file when SaveOnConfigSet, then raises SettingChanged.</summary>
     public T Value
     {
         get => _value;
         set
         {
-            value = Clamp(value);
             if (Equals(_value, value)) return;
             _value = value;
-            OnSettingChanged(this);
+            if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
             SettingChanged?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -102,27 +84,16 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         get => Value;
         set => Value = (T)value;
     }
-
-    private T Clamp(T value)
-    {
-        var limits = Description.AcceptableValues;
-        return limits == null ? value : (T)limits.Clamp(value);
-    }
 }
 
 // How a value is written in the file and read back: invariant culture for numbers (0.2 stays 0.2),
-// "true"/"false", enums by name (case ignored when read), strings as they are.
+// "true"/"false", enums by name (case ignored when read), strings on one line.
 internal static class ConfigValue
 {
-    internal static bool Supported(Type t) =>
-        t == typeof(string) || t == typeof(bool) || t.IsEnum
-        || (t.IsPrimitive && t != typeof(char) && t != typeof(IntPtr) && t != typeof(UIntPtr)) || t == typeof(decimal);
-
     internal static string Write(object value, Type t)
     {
         if (value == null) return "";
         if (t == typeof(bool)) return (bool)value ? "true" : "false";
-        // A line break would end the line: a string keeps its text on one line.
         if (t == typeof(string)) return ((string)value).Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
         if (t.IsEnum) return value.ToString();
         return Convert.ToString(value, CultureInfo.InvariantCulture);
@@ -135,7 +106,6 @@ internal static class ConfigValue
         if (t == typeof(bool)) return bool.Parse(text);
         if (t.IsEnum) return Enum.Parse(t, text, true);
         if (t == typeof(float)) return float.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
-        if (t == typeof(double)) return double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
         return Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
     }
 }

@@ -14,111 +14,17 @@ public class ConfigFile
 {
     internal static readonly ManualLogSource Log = Logger.CreateLogSource("BepInEx");
 
-    private readonly object _lock = new();
     // Bound entries and orphaned values, each in the order they were bound or read.
     private readonly List<ConfigEntryBase> _entries = new();
     private readonly List<KeyValuePair<ConfigDefinition, string>> _orphans = new();
 
-    public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
-
-    /// <summary>
-    /// Reads the file if it exists; with saveOnInit the file is then written at once (folder
-    /// created if missing).
-    /// </summary>
+    /// <summary>Reads the file if it exists; with saveOnInit the file is then written at once.</summary>
     public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
     {
-        if (configPath == null) throw new ArgumentNullException(nameof(configPath));
         ConfigFilePath = Path.GetFullPath(configPath);
         OwnerMetadata = ownerMetadata;
-        if (File.Exists(ConfigFilePath)) Reload();
-        if (saveOnInit) Save();
-    }
-
-    public string ConfigFilePath { get; }
-
-    /// <summary>The plug-in named in the file's header; may be null.</summary>
-    public BepInPlugin OwnerMetadata { get; }
-
-    /// <summary>True (the default) = every Bind, Remove and changed value writes the file.</summary>
-    public bool SaveOnConfigSet { get; set; } = true;
-
-    /// <summary>Raised when any bound setting's value changes, before the entry's own event.</summary>
-    public event EventHandler<SettingChangedEventArgs> SettingChanged;
-
-    /// <summary>The bound entry; KeyNotFoundException if none is bound.</summary>
-    public ConfigEntryBase this[ConfigDefinition key]
-    {
-        get { lock (_lock) return Find(key) ?? throw new KeyNotFoundException(key?.ToString()); }
-    }
-
-    public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
-
-    public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-    {
-        lock (_lock) entry = Find(new ConfigDefinition(section, key)) as ConfigEntry<T>;
-        return entry != null;
-    }
-
-    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-        Bind(new ConfigDefinition(section, key), defaultValue,
-             description == null ? ConfigDescription.Empty : new ConfigDescription(description));
-
-    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
-        Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-
-    /// <summary>
-    /// The setting; bound twice, the same entry (its first default and description stay; another
-    /// type throws InvalidCastException). A new entry takes the value the file held for its key,
-    /// else the default. Saves the file when SaveOnConfigSet.
-    /// </summary>
-    public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
-    {
-        if (configDefinition == null) throw new ArgumentNullException(nameof(configDefinition));
-        lock (_lock)
+        if (File.Exists(ConfigFilePath))
         {
-            var known = Find(configDefinition);
-            if (known != null) return (ConfigEntry<T>)known;
-
-            var entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
-            _entries.Add(entry);
-            int orphan = _orphans.FindIndex(o => o.Key.Equals(configDefinition));
-            if (orphan >= 0)
-            {
-                string text = _orphans[orphan].Value;
-                _orphans.RemoveAt(orphan);
-                // The file's SettingChanged fires if the value differs from the default; the
-                // save waits for the one below.
-                Quietly(() => entry.SetSerializedValue(text));
-            }
-            if (SaveOnConfigSet) Save();
-            return entry;
-        }
-    }
-
-    /// <summary>
-    /// Forgets the bound entry of that key and any orphaned value of it, so the key leaves the file
-    /// on the next save (at once when SaveOnConfigSet). True if something was removed.
-    /// </summary>
-    public bool Remove(ConfigDefinition key)
-    {
-        lock (_lock)
-        {
-            bool removed = _entries.RemoveAll(e => e.Definition.Equals(key)) > 0;
-            removed |= _orphans.RemoveAll(o => o.Key.Equals(key)) > 0;
-            if (SaveOnConfigSet) Save();
-            return removed;
-        }
-    }
-
-    /// <summary>
-    /// Reads the file again: a bound key takes the file's value (its events fire if it changes), an
-    /// unbound one is kept as orphaned. Keys missing from the file keep their values.
-    /// </summary>
-    public void Reload()
-    {
-        lock (_lock)
-        {
-            _orphans.Clear();
             string section = "";
             foreach (var raw in File.ReadAllLines(ConfigFilePath))
             {
@@ -131,20 +37,63 @@ public class ConfigFile
                 }
                 int eq = line.IndexOf('=');
                 if (eq < 0) continue;
-                string key = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
-                ConfigDefinition def;
-                try { def = new ConfigDefinition(section, key); }
-                catch (ArgumentException) { continue; }
-
-                var entry = Find(def);
-                if (entry != null) Quietly(() => entry.SetSerializedValue(value));
-                else
-                {
-                    _orphans.RemoveAll(o => o.Key.Equals(def));
-                    _orphans.Add(new(def, value));
-                }
+                var def = new ConfigDefinition(section, line.Substring(0, eq).Trim());
+                _orphans.RemoveAll(o => o.Key.Equals(def));
+                _orphans.Add(new(def, line.Substring(eq + 1).Trim()));
             }
         }
+        if (saveOnInit) Save();
+    }
+
+    public string ConfigFilePath { get; }
+
+    public BepInPlugin OwnerMetadata { get; }
+
+    /// <summary>True (the default) = every Bind, Remove and changed value writes the file.</summary>
+    public bool SaveOnConfigSet { get; set; } = true;
+
+    /// <summary>The bound entry; KeyNotFoundException if none is bound.</summary>
+    public ConfigEntryBase this[string section, string key]
+    {
+        get
+        {
+            var def = new ConfigDefinition(section, key);
+            return Find(def) ?? throw new KeyNotFoundException(def.ToString());
+        }
+    }
+
+    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
+        Bind(section, key, defaultValue, new ConfigDescription(description));
+
+    /// <summary>
+    /// The setting; bound twice, the same entry. A new entry takes the value the file held for its
+    /// key, else the default. Saves the file when SaveOnConfigSet.
+    /// </summary>
+    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
+    {
+        var def = new ConfigDefinition(section, key);
+        if (Find(def) is ConfigEntryBase known) return (ConfigEntry<T>)known;
+
+        var entry = new ConfigEntry<T>(this, def, defaultValue, configDescription);
+        _entries.Add(entry);
+        int orphan = _orphans.FindIndex(o => o.Key.Equals(def));
+        if (orphan >= 0)
+        {
+            string text = _orphans[orphan].Value;
+            _orphans.RemoveAt(orphan);
+            entry.SetSerializedValue(text);
+        }
+        if (SaveOnConfigSet) Save();
+        return entry;
+    }
+
+    /// <summary>Forgets the bound entry and any orphaned value of that key. True if something was removed.</summary>
+    public bool Remove(ConfigDefinition key)
+    {
+        bool removed = _entries.RemoveAll(e => e.Definition.Equals(key)) > 0;
+        removed |= _orphans.RemoveAll(o => o.Key.Equals(key)) > 0;
+        if (SaveOnConfigSet) Save();
+        return removed;
     }
 
     /// <summary>
@@ -153,48 +102,25 @@ public class ConfigFile
     /// </summary>
     public void Save()
     {
-        lock (_lock)
+        var lines = _entries.Select(e => (e.Definition, Entry: e, Value: e.GetSerializedValue()))
+            .Concat(_orphans.Select(o => (Definition: o.Key, Entry: (ConfigEntryBase)null, o.Value)));
+        var w = new StringWriter { NewLine = "\n" };
+        w.WriteLine($"## Settings file was created by plugin {OwnerMetadata.Name} v{OwnerMetadata.Version}");
+        w.WriteLine($"## Plugin GUID: {OwnerMetadata.GUID}");
+        w.WriteLine();
+        foreach (var section in lines.GroupBy(l => l.Definition.Section).OrderBy(g => g.Key, StringComparer.Ordinal))
         {
-            var lines = _entries.Select(e => (e.Definition, Entry: e, Value: e.GetSerializedValue()))
-                .Concat(_orphans.Select(o => (Definition: o.Key, Entry: (ConfigEntryBase)null, o.Value)));
-            var w = new StringWriter { NewLine = "\n" };
-            if (OwnerMetadata != null)
+            w.WriteLine($"[{section.Key}]");
+            foreach (var l in section)
             {
-                w.WriteLine($"## Settings file was created by plugin {OwnerMetadata.Name} v{OwnerMetadata.Version}");
-                w.WriteLine($"## Plugin GUID: {OwnerMetadata.GUID}");
-            }
-            else w.WriteLine("## Settings file");
-            w.WriteLine();
-            foreach (var section in lines.GroupBy(l => l.Definition.Section).OrderBy(g => g.Key, StringComparer.Ordinal))
-            {
-                w.WriteLine($"[{section.Key}]");
-                foreach (var l in section)
-                {
-                    w.WriteLine();
-                    l.Entry?.WriteDescription(w);
-                    w.WriteLine($"{l.Definition.Key} = {l.Value}");
-                }
                 w.WriteLine();
+                l.Entry?.WriteDescription(w);
+                w.WriteLine($"{l.Definition.Key} = {l.Value}");
             }
-            string folder = Path.GetDirectoryName(ConfigFilePath);
-            if (!string.IsNullOrEmpty(folder)) Directory.CreateDirectory(folder);
-            File.WriteAllText(ConfigFilePath, w.ToString(), new UTF8Encoding(false));
+            w.WriteLine();
         }
-    }
-
-    internal void OnSettingChanged(object sender, ConfigEntryBase changed)
-    {
-        SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changed));
-        if (SaveOnConfigSet && _quiet == 0) Save();
-    }
-
-    // Runs a change of a value read from the file without writing the file meanwhile.
-    private int _quiet;
-    private void Quietly(Action change)
-    {
-        _quiet++;
-        try { change(); }
-        finally { _quiet--; }
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+        File.WriteAllText(ConfigFilePath, w.ToString(), new UTF8Encoding(false));
     }
 
     private ConfigEntryBase Find(ConfigDefinition key) => _entries.Find(e => e.Definition.Equals(key));

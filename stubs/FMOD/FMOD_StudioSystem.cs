@@ -1,8 +1,7 @@
 // Stand-in for the game's FMOD_StudioSystem (Sons of the Forest, global namespace), not the real
 // class: the game's hold on FMOD Studio, through which the mod looks up the events the game has
-// loaded. Here a host (a test) makes it with Create and fills its bank with AddEvent; each
-// instance the mod makes is recorded as a Sound, so the host can read what plays and how.
-// Not thread-safe, as FMOD Studio's API is used from the game's main thread.
+// loaded. A host makes it with Create and fills its bank with AddEvent; each instance the mod makes
+// is recorded as a Sound (what plays, with its volume, pitch, parameters, position and distances).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,51 +11,43 @@ using FMOD.Studio;
 public class FMOD_StudioSystem
 {
     private static FMOD_StudioSystem _instance;
-    private static uint _eventCount;
     private static readonly List<Sound> Live = new();
     private readonly Dictionary<string, Event> _bank = new(StringComparer.Ordinal);
 
     private FMOD_StudioSystem() { }
 
-    /// <summary>False and null until the game (the host) has called Create. logWarning is ignored.</summary>
+    /// <summary>False and null until the host has called Create. logWarning is ignored.</summary>
     public static bool TryGetInstance(out FMOD_StudioSystem system, bool logWarning)
     {
         system = _instance;
         return system != null;
     }
 
-    /// <summary>Makes the game's system, with an empty bank, and makes it the instance.</summary>
     public static FMOD_StudioSystem Create() => _instance = new FMOD_StudioSystem();
 
-    /// <summary>No system any more; every instance released (not counted as a one-shot), OneShots emptied, Listener at 0.</summary>
+    /// <summary>No system any more; every instance released, Listener at 0.</summary>
     public static void Reset()
     {
         _instance = null;
         foreach (var s in Live) s.Released = true;
         Live.Clear();
-        OneShots.Clear();
         Listener = default;
     }
 
-    /// <summary>
-    /// Loads an event: path as in FMOD ("event:/..."), matched exactly; a path added again
-    /// replaces the old event for later lookups. Distances are the event's own falloff.
-    /// </summary>
+    /// <summary>Loads an event: path as in FMOD ("event:/..."); distances are the event's own falloff.</summary>
     public void AddEvent(string path, bool is3D, float minDistance, float maxDistance,
                          params (string name, float min, float max, float defaultValue, PARAMETER_FLAGS flags)[] parameters)
     {
-        uint number = ++_eventCount;
         _bank[path] = new Event
         {
             Path = path,
             Is3D = is3D,
             MinDistance = minDistance,
             MaxDistance = maxDistance,
-            Number = number,
             Parameters = parameters.Select((p, i) => new PARAMETER_DESCRIPTION
             {
                 name = new StringWrapper(p.name),
-                id = new PARAMETER_ID { data1 = number, data2 = (uint)i + 1 },
+                id = new PARAMETER_ID { data2 = (uint)i },
                 minimum = p.min,
                 maximum = p.max,
                 defaultvalue = p.defaultValue,
@@ -76,24 +67,14 @@ public class FMOD_StudioSystem
     /// <summary>Where the player's ears are, for the falloff of 3D sounds (see Sound.Audibility).</summary>
     public static VECTOR Listener;
 
-    /// <summary>Every instance made and not released yet, playing or not, oldest first.</summary>
-    public static IReadOnlyList<Sound> Instances => Live.ToArray();
-
     /// <summary>The instances playing now (started, not stopped, not released).</summary>
     public static IReadOnlyList<Sound> Playing => Live.Where(s => s.State == PLAYBACK_STATE.PLAYING).ToArray();
-
-    /// <summary>
-    /// Paths of the one-shots played: instances released while playing (start, then release),
-    /// in order. A history; the host may clear it.
-    /// </summary>
-    public static readonly List<string> OneShots = new();
 
     internal sealed class Event
     {
         internal string Path;
         internal bool Is3D;
         internal float MinDistance, MaxDistance;
-        internal uint Number;
         internal PARAMETER_DESCRIPTION[] Parameters;
     }
 
@@ -102,50 +83,41 @@ public class FMOD_StudioSystem
     {
         internal readonly Event Event;
 
-        private Sound(Event e)
+        internal Sound(Event e)
         {
             Event = e;
             foreach (var p in e.Parameters) Parameters[p.name] = p.defaultvalue;
-        }
-
-        internal static Sound Make(Event e)
-        {
-            var s = new Sound(e);
-            Live.Add(s);
-            return s;
+            Live.Add(this);
         }
 
         public string Path => Event.Path;
-        public bool Is3D => Event.Is3D;
         /// <summary>STOPPED when made, PLAYING after start, STOPPED after stop (also a fade-out stop).</summary>
         public PLAYBACK_STATE State { get; internal set; } = PLAYBACK_STATE.STOPPED;
-        /// <summary>How many times start was called.</summary>
-        public int Starts { get; internal set; }
         public float Volume { get; internal set; } = 1f;
         public float Pitch { get; internal set; } = 1f;
         public ATTRIBUTES_3D Attributes { get; internal set; }
-        public VECTOR Position => Attributes.position;
         /// <summary>Each parameter's value by name: its default until setParameterByID.</summary>
         public Dictionary<string, float> Parameters { get; } = new();
-        /// <summary>The properties set with setProperty.</summary>
+        /// <summary>The properties set with setProperty (the distances).</summary>
         public Dictionary<EVENT_PROPERTY, float> Properties { get; } = new();
         /// <summary>True after release: its EventInstance is invalid.</summary>
         public bool Released { get; internal set; }
 
         /// <summary>
-        /// What ChannelGroup.getAudibility gives: 0 unless playing; else Volume, times for a 3D
-        /// event a falloff by its distance d to Listener: 1 up to the minimum distance, 0 from the
-        /// maximum, linear between (MINIMUM_/MAXIMUM_DISTANCE properties if set, else the event's).
+        /// 0 unless playing; else Volume, times for a 3D event a falloff by its distance d to
+        /// Listener: 1 up to the minimum distance, 0 from the maximum, linear between
+        /// (MINIMUM_/MAXIMUM_DISTANCE properties if set, else the event's).
         /// </summary>
         public float Audibility
         {
             get
             {
                 if (State != PLAYBACK_STATE.PLAYING) return 0f;
-                if (!Is3D) return Volume;
+                if (!Event.Is3D) return Volume;
                 float min = Properties.TryGetValue(EVENT_PROPERTY.MINIMUM_DISTANCE, out var a) ? a : Event.MinDistance;
                 float max = Properties.TryGetValue(EVENT_PROPERTY.MAXIMUM_DISTANCE, out var b) ? b : Event.MaxDistance;
-                float dx = Position.x - Listener.x, dy = Position.y - Listener.y, dz = Position.z - Listener.z;
+                var p = Attributes.position;
+                float dx = p.x - Listener.x, dy = p.y - Listener.y, dz = p.z - Listener.z;
                 float d = MathF.Sqrt(dx * dx + dy * dy + dz * dz);
                 float near = d <= min ? 1f : d >= max ? 0f : 1f - (d - min) / (max - min);
                 return Volume * near;
@@ -154,7 +126,6 @@ public class FMOD_StudioSystem
 
         internal void Release()
         {
-            if (State == PLAYBACK_STATE.PLAYING) OneShots.Add(Path);
             Released = true;
             Live.Remove(this);
         }

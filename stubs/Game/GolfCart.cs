@@ -1,7 +1,8 @@
 // Stand-in for the game's golf cart (Sons.Gameplay.GolfCartController and its seat prompts), not the
-// game's code: the fields the mod reads, seats that players sit in and get out of, and a plain
-// drive: the body kept on the ground by its wheels' springs, moved by throttle, steer, hand brake
-// and boost with the cart's mass, force and top speed.
+// game's code: the fields the mod reads, seats that players sit in and get out of, the driver's
+// controls taken from the game's input each frame, a plain drive (the body kept on the ground by
+// its wheels' springs, moved by throttle, steer, hand brake and boost with the cart's mass, force
+// and top speed) and its own motor, wheel, bump and reversing sounds.
 using System.Collections.Generic;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using UnityEngine;
@@ -22,20 +23,21 @@ public class GolfCartController : MonoBehaviour
     public float _motorForce = 6000f, _maxSpeed = 14f, _boostFactor = 1.3f, _brakeForce = 8000f, _pushImpulse = 3000f;
     public int _driverSlot;
 
-    /// <summary>The driver's controls, set by the game's input while someone drives: -1 to 1.</summary>
-    public float Throttle, Steer;
-    public bool HandBrake, Boost;
+    /// <summary>The driver's controls, from the game's input while the local player drives: -1 to 1.</summary>
+    public float _throttleInput, _steerInput;
+    public bool _handBrakeInput, _boostInput;
+    public FMODUnity.StudioEventEmitter _engineEmitter, _wheelEmitter, _bumpEmitter, _reverseEmitter;
 
     /// <summary>Who sits in each slot, null where nobody does.</summary>
-    public readonly string[] Seated = new string[4];
+    public readonly string[] _seatedPlayers = new string[4];
 
     public int GetDriverSlotIndex() => _driverSlot;
 
     /// <summary>Puts a player on a seat: at its locator, following it.</summary>
     public bool Sit(int slot, Transform player, string who)
     {
-        if (slot < 0 || slot >= Seated.Length || Seated[slot] != null) return false;
-        Seated[slot] = who;
+        if (slot < 0 || slot >= _seatedPlayers.Length || _seatedPlayers[slot] != null) return false;
+        _seatedPlayers[slot] = who;
         player.SetParent(_playerLocatorEnds[slot], false);
         player.localPosition = Vector3.zero;
         player.localRotation = Quaternion.identity;
@@ -45,13 +47,21 @@ public class GolfCartController : MonoBehaviour
     /// <summary>Takes a player off a seat and puts him at its get-out locator.</summary>
     public void GetOut(int slot, Transform player)
     {
-        Seated[slot] = null;
+        _seatedPlayers[slot] = null;
         var to = _playerLocatorStarts[slot];
         player.SetParent(null, false);
         player.position = to.position;
         player.rotation = Quaternion.Euler(0f, to.rotation.eulerAngles.y, 0f);
-        Throttle = Steer = 0f;
-        HandBrake = Boost = false;
+    }
+
+    // The game's input reaches the cart while the local player sits in the driver's seat.
+    private void Update()
+    {
+        bool driving = TheForest.Utils.LocalPlayer.Transform is Transform player && player.IsChildOf(_playerLocatorEnds[_driverSlot]);
+        _throttleInput = driving ? Sons.Input.VehicleInput.Throttle : 0f;
+        _steerInput = driving ? Sons.Input.VehicleInput.Steer : 0f;
+        _handBrakeInput = driving && Sons.Input.VehicleInput.HandBrake;
+        _boostInput = driving && Sons.Input.VehicleInput.Boost;
     }
 
     /// <summary>A push by hand: the same impulse on any cart, shared out over its mass.</summary>
@@ -80,20 +90,26 @@ public class GolfCartController : MonoBehaviour
         // a released throttle slow it, boost raises the top speed.
         var forward = t.forward;
         float speed = Vector3.Dot(v, forward);
-        float top = _maxSpeed * (Boost ? _boostFactor : 1f);
+        float top = _maxSpeed * (_boostInput ? _boostFactor : 1f);
         float force = 0f;
-        if (HandBrake || Mathf.Abs(Throttle) < 0.01f) force = -Mathf.Sign(speed) * Mathf.Min(_brakeForce * (HandBrake ? 1f : 0.3f), Mathf.Abs(speed) * _rigidbody.mass / dt);
-        else if (Mathf.Abs(speed) < top || Mathf.Sign(speed) != Mathf.Sign(Throttle)) force = Throttle * _motorForce;
+        if (_handBrakeInput || Mathf.Abs(_throttleInput) < 0.01f) force = -Mathf.Sign(speed) * Mathf.Min(_brakeForce * (_handBrakeInput ? 1f : 0.3f), Mathf.Abs(speed) * _rigidbody.mass / dt);
+        else if (Mathf.Abs(speed) < top || Mathf.Sign(speed) != Mathf.Sign(_throttleInput)) force = _throttleInput * _motorForce;
         float newSpeed = speed + force / _rigidbody.mass * dt;
-        if (!HandBrake && Mathf.Abs(Throttle) >= 0.01f && Mathf.Abs(newSpeed) > top && Mathf.Abs(newSpeed) > Mathf.Abs(speed)) newSpeed = Mathf.Sign(newSpeed) * Mathf.Max(top, Mathf.Abs(speed));
+        if (!_handBrakeInput && Mathf.Abs(_throttleInput) >= 0.01f && Mathf.Abs(newSpeed) > top && Mathf.Abs(newSpeed) > Mathf.Abs(speed)) newSpeed = Mathf.Sign(newSpeed) * Mathf.Max(top, Mathf.Abs(speed));
         // sideways slip is taken out by the tyres
         _rigidbody.velocity = forward * newSpeed + Vector3.up * v.y;
         // the front wheels steer: the turn rate follows the speed over the wheelbase
         float wheelbase = _frontLeftWheelCollider != null && _rearLeftWheelCollider != null
             ? Mathf.Max(0.5f, Mathf.Abs(_frontLeftWheelCollider.center.z - _rearLeftWheelCollider.center.z)) : 1.9f;
-        float yawRate = newSpeed / wheelbase * Mathf.Tan(Steer * 30f * Mathf.Deg2Rad);
+        float yawRate = newSpeed / wheelbase * Mathf.Tan(_steerInput * 30f * Mathf.Deg2Rad);
         _rigidbody.angularVelocity = new Vector3(0f, yawRate, 0f);
-        foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = Steer * 30f;
+        foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = _steerInput * 30f;
+        // its own sounds: the motor while driven, the wheels and bumps while rolling, the beeps backwards
+        bool driven = _seatedPlayers[_driverSlot] != null;
+        _engineEmitter?.Play(driven);
+        _wheelEmitter?.Play(Mathf.Abs(newSpeed) > 0.1f);
+        _bumpEmitter?.Play(Mathf.Abs(newSpeed) > 0.1f);
+        _reverseEmitter?.Play(newSpeed < -0.1f);
     }
 }
 

@@ -43,7 +43,7 @@ public static class World
 
         Solid("Tree", new Vector3(10f, 4f, 32f), new Vector3(0.6f, 8f, 0.6f)).AddComponent<Sons.Gameplay.TreeCutting.TreeSwapper>();
         Solid("Building piece", new Vector3(30f, 1.5f, 20f), new Vector3(4f, 3f, 0.3f)).AddComponent<Sons.Crafting.Structures.ScrewStructureDestruction>();
-        Solid("Crate", new Vector3(6f, 0.4f, 32f), new Vector3(0.8f, 0.8f, 0.8f)).AddComponent<BreakableObject>();
+        Solid("Crate", new Vector3(9f, 0.4f, 34f), new Vector3(0.8f, 0.8f, 0.8f)).AddComponent<BreakableObject>();
         Solid("Rock", new Vector3(14f, 0.6f, 14f), new Vector3(1.5f, 1.2f, 1.5f));
         var log = Solid("Log", new Vector3(10f, 0.25f, 27f), new Vector3(3f, 0.5f, 0.5f));
         log.AddComponent<Rigidbody>().mass = 225f;
@@ -60,6 +60,9 @@ public static class World
 
         var player = new GameObject("LocalPlayer") { layer = LayerMask.NameToLayer("Player") };
         player.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
+        player.AddComponent<Sons.Input.MouseLook>();
+        Controls(0f, 0f, false, false);
+        Mouse(false, false, 0f, 0f);
         LocalPlayer.Transform = player.transform;
         _seat = (-1, null);
     }
@@ -110,15 +113,21 @@ public static class World
         return _seat.Cart;
     }
 
-    /// <summary>The driver's vehicle controls, as the game's input gives them.</summary>
+    /// <summary>The vehicle controls, held from now on, as the game's input gives them.</summary>
     public static void Controls(float throttle, float steer, bool handBrake, bool boost)
     {
-        var cart = Seat(out bool driver);
-        if (!driver) return;
-        cart.Throttle = Mathf.Clamp(throttle, -1f, 1f);
-        cart.Steer = Mathf.Clamp(steer, -1f, 1f);
-        cart.HandBrake = handBrake;
-        cart.Boost = boost;
+        Sons.Input.VehicleInput.Throttle = Mathf.Clamp(throttle, -1f, 1f);
+        Sons.Input.VehicleInput.Steer = Mathf.Clamp(steer, -1f, 1f);
+        Sons.Input.VehicleInput.HandBrake = handBrake;
+        Sons.Input.VehicleInput.Boost = boost;
+    }
+
+    /// <summary>The mouse buttons held from now on, and the mouse moved by dx, dy.</summary>
+    public static void Mouse(bool left, bool right, float dx, float dy)
+    {
+        UnityEngine.Input.SetMouseButton(0, left);
+        UnityEngine.Input.SetMouseButton(1, right);
+        UnityEngine.Input.MoveMouse(dx, dy);
     }
 
     // The game's sounds that the mod's [Sounds] settings name by default.
@@ -270,6 +279,16 @@ public static class World
         cart._smallDamageColliders = Zones("SmallDamage");
         cart._playerKnockdownDamageColliders = Zones("PlayerKnockdown");
         cart._playerSmallDamageColliders = Zones("PlayerSmallDamage");
+        FMODUnity.StudioEventEmitter Emitter(string path)
+        {
+            var e = body.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
+            e.EventPath = path;
+            return e;
+        }
+        cart._engineEmitter = Emitter("event:/vehicles/golfcart/motor");
+        cart._wheelEmitter = Emitter("event:/vehicles/golfcart/wheels");
+        cart._bumpEmitter = Emitter("event:/vehicles/golfcart/bumps");
+        cart._reverseEmitter = Emitter("event:/vehicles/golfcart/reverse_beep");
         cart._bushBreakerObject = Child("BushBreaker", go.transform, Vector3.zero).gameObject;
         cart._bushBreakerObject.AddComponent<EnvironmentBreaker>();
         var locator = Child("GPSLocator", go.transform, Vector3.zero).gameObject.AddComponent<Sons.Gameplay.GPS.GPSLocator>();

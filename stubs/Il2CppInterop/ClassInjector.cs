@@ -9,16 +9,16 @@ namespace Il2CppInterop.Runtime.Injection
     {
         private static readonly HashSet<Type> Registered = new();
 
-        public static void RegisterTypeInIl2Cpp<T>() where T : class { lock (Registered) Registered.Add(typeof(T)); }
+        public static void RegisterTypeInIl2Cpp<T>() where T : class => Registered.Add(typeof(T));
 
         /// <summary>Whether a type was registered; used by the engine's AddComponent.</summary>
-        public static bool IsInjected(Type type) { lock (Registered) return Registered.Contains(type); }
+        public static bool IsInjected(Type type) => Registered.Contains(type);
     }
 }
 
+// Kept for the mod's `using Il2CppInterop.Runtime.Attributes;`.
 namespace Il2CppInterop.Runtime.Attributes
 {
-    /// <summary>Keeps a member of an injected type out of the Il2Cpp side.</summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event)]
     public sealed class HideFromIl2CppAttribute : Attribute { }
 }

@@ -14,23 +14,18 @@ public class Il2CppObjectBase
 
     protected Il2CppObjectBase() : this(NewPointer()) { }
 
-    /// <summary>The pointer constructor: the object made for a pointer handed out by NewPointer.</summary>
     public Il2CppObjectBase(IntPtr pointer)
     {
         Pointer = pointer;
-        lock (Live) Live[pointer] = new WeakReference<Il2CppObjectBase>(this);
+        Live[pointer] = new WeakReference<Il2CppObjectBase>(this);
     }
 
     /// <summary>A pointer no object holds yet.</summary>
-    public static IntPtr NewPointer() => new IntPtr(System.Threading.Interlocked.Increment(ref _next));
+    public static IntPtr NewPointer() => new IntPtr(++_next);
 
     /// <summary>The object living at a pointer, or null.</summary>
-    public static Il2CppObjectBase At(IntPtr pointer)
-    {
-        lock (Live) return Live.TryGetValue(pointer, out var r) && r.TryGetTarget(out var o) ? o : null;
-    }
+    public static Il2CppObjectBase At(IntPtr pointer) =>
+        Live.TryGetValue(pointer, out var r) && r.TryGetTarget(out var o) ? o : null;
 
     public T TryCast<T>() where T : Il2CppObjectBase => this as T;
-
-    public T Cast<T>() where T : Il2CppObjectBase => this as T ?? throw new InvalidCastException($"{GetType().Name} is no {typeof(T).Name}");
 }

@@ -18,8 +18,7 @@ namespace Il2CppSystem
     {
         public Array(IntPtr pointer) : base(Il2CppObjectBase.NewPointer())
         {
-            Managed = (At(pointer) as Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase)?.Data
-                ?? throw new ArgumentException("no array at that pointer");
+            Managed = ((Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase)At(pointer)).Data;
         }
 
         public System.Array Managed { get; }
@@ -31,8 +30,6 @@ namespace Il2CppSystem.Collections.Generic
     public class List<T> : Il2CppSystem.Object, IEnumerable<T>
     {
         private readonly System.Collections.Generic.List<T> _items = new();
-        public int Count => _items.Count;
-        public T this[int i] { get => _items[i]; set => _items[i] = value; }
         public void Add(T item) => _items.Add(item);
         public void Clear() => _items.Clear();
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();

@@ -29,9 +29,6 @@ public struct AsyncGPUReadbackRequest
         hasError = error;
     }
 
-    /// <summary>Always true: the stand-in reads back at once.</summary>
-    public bool done => true;
-
     public bool hasError { get; }
 
     /// <summary>Returns at once: the read-back is already done.</summary>
@@ -39,9 +36,5 @@ public struct AsyncGPUReadbackRequest
 
     /// <summary>A pointer to the layer's bytes in unmanaged memory.</summary>
     public IntPtr GetDataRaw(int layer)
-    {
-        if (hasError) throw new InvalidOperationException("Cannot access the data as it is not available");
-        if (layer != 0) throw new ArgumentException("Layer index is out of range", nameof(layer));
-        return _data;
-    }
+        => hasError ? throw new InvalidOperationException("Cannot access the data as it is not available") : _data;
 }

@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine's Bounds, not the real engine: an axis-aligned box kept as a centre and
 // half-size (extents), as Unity's.
-using System;
 
 namespace UnityEngine;
 
-public struct Bounds : IEquatable<Bounds>
+public struct Bounds
 {
     private Vector3 m_Center;
     private Vector3 m_Extents;
@@ -37,11 +36,6 @@ public struct Bounds : IEquatable<Bounds>
         Encapsulate(bounds.center + bounds.extents);
     }
 
-    /// <summary>Grows the size by amount on every axis (the extents by half of it).</summary>
-    public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-
-    public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
-
     /// <summary>Whether the point is inside or on the box.</summary>
     public bool Contains(Vector3 point)
     {
@@ -64,13 +58,4 @@ public struct Bounds : IEquatable<Bounds>
         return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y),
                            Mathf.Clamp(point.z, lo.z, hi.z));
     }
-
-    public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-    public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
-    public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
-    public override bool Equals(object other) => other is Bounds b && Equals(b);
-    public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
-
-    /// <summary>As Unity: "Center: (x, y, z), Extents: (x, y, z)".</summary>
-    public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
 }

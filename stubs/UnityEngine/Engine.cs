@@ -28,6 +28,7 @@ public static class Engine
     public static void Frame(float dt)
     {
         Time.frameCount++;
+        Input.NextFrame();
         foreach (var b in Scripts())
             if (!b.Started) { b.Woken(); b.Started = true; Send(b, "Start"); }
         _fixedDebt += dt;
@@ -36,14 +37,14 @@ public static class Engine
             _fixedDebt -= Time.fixedDeltaTime;
             Time.deltaTime = Time.fixedDeltaTime;
             Time.fixedTime += Time.fixedDeltaTime;
-            foreach (var b in Scripts()) Send(b, "FixedUpdate");
+            Each("FixedUpdate");
             foreach (var body in All<Rigidbody>()) body.Step(Time.fixedDeltaTime);
             Triggers();
         }
         Time.time += dt;
         Time.deltaTime = dt;
-        foreach (var b in Scripts()) Send(b, "Update");
-        foreach (var b in Scripts()) Send(b, "LateUpdate");
+        Each("Update");
+        Each("LateUpdate");
         foreach (var o in Later.ToArray()) Object.DestroyImmediate(o);
         Later.Clear();
     }
@@ -73,6 +74,12 @@ public static class Engine
         Roots.ToArray().SelectMany(r => r.GetComponentsInChildren<T>(includeInactive));
 
     private static List<MonoBehaviour> Scripts() => All<MonoBehaviour>().Where(b => b.enabled).ToList();
+
+    // A message to every enabled script, each checked as its turn comes.
+    private static void Each(string message)
+    {
+        foreach (var b in Scripts()) if (b.enabled) Send(b, message);
+    }
 
     /// <summary>Calls a script's message method by name, as Unity does, if the script has one.</summary>
     internal static void Send(MonoBehaviour b, string message, params object[] args)

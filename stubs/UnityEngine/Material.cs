@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Shader and Material, not the real engine: a shader is only a name, and
 // a material holds the textures, colours and floats set on it by property name (any name is
 // accepted, as no shader source says which exist).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -26,7 +25,6 @@ public class Material : Object
     /// <summary>A copy of source: its shader, name and every property.</summary>
     public Material(Material source)
     {
-        if (source is null) throw new ArgumentNullException(nameof(source));
         shader = source.shader;
         name = source.name;
         _textures = new Dictionary<string, Texture>(source._textures);
@@ -43,11 +41,5 @@ public class Material : Object
 
     public void SetColor(string name, Color value) => _colors[name] = value;
 
-    /// <summary>The colour set under that name, or clear (all zero).</summary>
-    public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
-
     public void SetFloat(string name, float value) => _floats[name] = value;
-
-    /// <summary>The float set under that name, or 0.</summary>
-    public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
 }

@@ -8,79 +8,23 @@ namespace UnityEngine;
 public static class Mathf
 {
     public const float PI = (float)Math.PI;
-    public const float Infinity = float.PositiveInfinity;
     public const float Deg2Rad = PI * 2f / 360f;
     public const float Rad2Deg = 1f / Deg2Rad;
     /// <summary>The smallest float above zero, as Unity's on desktop platforms.</summary>
     public static readonly float Epsilon = float.Epsilon;
 
     public static float Abs(float f) => Math.Abs(f);
-    public static int Abs(int value) => Math.Abs(value);
 
     public static float Min(float a, float b) => a < b ? a : b;
     public static int Min(int a, int b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
-    public static int Max(int a, int b) => a > b ? a : b;
-
-    /// <summary>The smallest of the values; 0 when none are given, as Unity.</summary>
-    public static float Min(params float[] values)
-    {
-        if (values.Length == 0) return 0f;
-        float m = values[0];
-        for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-        return m;
-    }
-
-    public static int Min(params int[] values)
-    {
-        if (values.Length == 0) return 0;
-        int m = values[0];
-        for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-        return m;
-    }
-
-    public static float Max(params float[] values)
-    {
-        if (values.Length == 0) return 0f;
-        float m = values[0];
-        for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-        return m;
-    }
-
-    public static int Max(params int[] values)
-    {
-        if (values.Length == 0) return 0;
-        int m = values[0];
-        for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-        return m;
-    }
 
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-    public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
-
-    /// <summary>From a to b by t, t clamped to 0..1.</summary>
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-
-    /// <summary>As Lerp, but going the short way round when the values are angles in degrees.</summary>
-    public static float LerpAngle(float a, float b, float t)
-    {
-        float delta = Repeat(b - a, 360f);
-        if (delta > 180f) delta -= 360f;
-        return a + delta * Clamp01(t);
-    }
 
     /// <summary>Current moved towards target by at most maxDelta, never past it.</summary>
     public static float MoveTowards(float current, float target, float maxDelta)
         => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-
-    /// <summary>The shortest difference between two angles in degrees, in -180..180.</summary>
-    public static float DeltaAngle(float current, float target)
-    {
-        float delta = Repeat(target - current, 360f);
-        if (delta > 180f) delta -= 360f;
-        return delta;
-    }
 
     /// <summary>Whether two floats are equal within a millionth of the larger, or 8 times Epsilon near zero.</summary>
     public static bool Approximately(float a, float b)
@@ -93,22 +37,12 @@ public static class Mathf
     public static float Sin(float f) => (float)Math.Sin(f);
     public static float Cos(float f) => (float)Math.Cos(f);
     public static float Tan(float f) => (float)Math.Tan(f);
-    public static float Asin(float f) => (float)Math.Asin(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-    public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-    public static float Exp(float power) => (float)Math.Exp(power);
-    public static float Log10(float f) => (float)Math.Log10(f);
 
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     /// <summary>Rounds to the nearest integer; a half goes to the even one, as Unity's.</summary>
     public static float Round(float f) => (float)Math.Round(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
-
-    /// <summary>t wrapped into 0..length, negatives included.</summary>
-    public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
     /// <summary>An IEEE 754 binary16 value as a float.</summary>
     public static float HalfToFloat(ushort val)

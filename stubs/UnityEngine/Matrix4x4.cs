@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine's Matrix4x4, not the real engine: a 4x4 float matrix whose field mRC is
 // row R, column C, acting on column vectors (a point p goes to M·p), as Unity's.
-using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
@@ -12,18 +10,6 @@ public struct Matrix4x4
     public float m01, m11, m21, m31;
     public float m02, m12, m22, m32;
     public float m03, m13, m23, m33;
-
-    public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-    public float this[int row, int column]
-    {
-        get => (row | column) >> 2 == 0 ? Get(row + column * 4) : throw new IndexOutOfRangeException("Invalid matrix index!");
-        set
-        {
-            if ((row | column) >> 2 != 0) throw new IndexOutOfRangeException("Invalid matrix index!");
-            Set(row + column * 4, value);
-        }
-    }
 
     private float Get(int i) => i switch
     {
@@ -109,14 +95,6 @@ public struct Matrix4x4
         }
     }
 
-    /// <summary>A point through the whole matrix, divided by the resulting w.</summary>
-    public Vector3 MultiplyPoint(Vector3 point)
-    {
-        Vector3 p = MultiplyPoint3x4(point);
-        float w = 1f / (m30 * point.x + m31 * point.y + m32 * point.z + m33);
-        return p * w;
-    }
-
     /// <summary>A point through the rotation, scale and translation only (no projection).</summary>
     public Vector3 MultiplyPoint3x4(Vector3 point) => new Vector3(
         m00 * point.x + m01 * point.y + m02 * point.z + m03,
@@ -128,13 +106,4 @@ public struct Matrix4x4
         m00 * vector.x + m01 * vector.y + m02 * vector.z,
         m10 * vector.x + m11 * vector.y + m12 * vector.z,
         m20 * vector.x + m21 * vector.y + m22 * vector.z);
-
-    public override string ToString()
-    {
-        var c = CultureInfo.InvariantCulture;
-        return string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m00, m01, m02, m03)
-             + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m10, m11, m12, m13)
-             + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m20, m21, m22, m23)
-             + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m30, m31, m32, m33);
-    }
 }

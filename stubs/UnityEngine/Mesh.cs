@@ -1,10 +1,7 @@
 // Stand-in for UnityEngine's Mesh, not the real engine: a mesh that really holds its data as Unity
 // lays it out, vertex streams of interleaved attributes (in VertexAttribute order within a stream)
-// and a 16- or 32-bit index buffer. The simple calls (vertices, normals, uv, triangles, the
-// Recalculate ones) and the advanced ones (SetVertexBufferParams, the Internal*FromArray calls,
-// GetVertexBuffer) work on the same bytes; what the simple calls set is Float32 in stream 0.
-// Unlike Unity, the data stays readable after UploadMeshData(true): only isReadable turns false,
-// so that tests can look at a mesh the mod has uploaded.
+// and a 16- or 32-bit index buffer. The simple and the advanced calls work on the same bytes; what
+// the simple calls set is Float32 in stream 0. The data stays readable after UploadMeshData(true).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,8 +25,6 @@ public sealed class Mesh : Object
 
     public int vertexCount => _vertexCount;
     public Bounds bounds { get => _bounds; set => _bounds = value; }
-    /// <summary>False once UploadMeshData(true) was called; the stand-in still reads the data.</summary>
-    public bool isReadable { get; private set; } = true;
 
     /// <summary>Setting them sets the vertex count; other attributes are kept or cut to it.</summary>
     public Vector3[] vertices
@@ -41,7 +36,7 @@ public sealed class Mesh : Object
     public Vector3[] normals
     {
         get => Vectors(VertexAttribute.Normal);
-        set => SetChannel(VertexAttribute.Normal, "normals", Flat(value), 3);
+        set => SetChannel(VertexAttribute.Normal, Flat(value), 3);
     }
 
     public Vector2[] uv
@@ -51,7 +46,7 @@ public sealed class Mesh : Object
             float[] f = Read(VertexAttribute.TexCoord0, 2);
             return Enumerable.Range(0, f.Length / 2).Select(i => new Vector2(f[i * 2], f[i * 2 + 1])).ToArray();
         }
-        set => SetChannel(VertexAttribute.TexCoord0, "uv", value?.SelectMany(v => new[] { v.x, v.y }).ToArray(), 2);
+        set => SetChannel(VertexAttribute.TexCoord0, value?.SelectMany(v => new[] { v.x, v.y }).ToArray(), 2);
     }
 
     /// <summary>The indices of every triangle sub-mesh, base vertex added. Setting them makes one
@@ -64,11 +59,6 @@ public sealed class Mesh : Object
         set
         {
             value ??= Array.Empty<int>();
-            int limit = _indexFormat == IndexFormat.UInt16 ? Math.Min(_vertexCount, 65536) : _vertexCount;
-            string fault = value.Length % 3 != 0 ? "The number of supplied triangle indices must be a multiple of 3."
-                : Array.Exists(value, i => i < 0 || i >= limit) ? "Some indices are referencing out of bounds vertices. "
-                  + $"IndexCount: {value.Length}, VertexCount: {_vertexCount}" : null;
-            if (fault != null) { Debug.LogError("Failed setting triangles. " + fault); return; }
             _indices = Pack(value, _indexFormat);
             _subMeshes = new[] { new SubMeshDescriptor(0, value.Length) };
             RecalculateBounds();
@@ -78,20 +68,14 @@ public sealed class Mesh : Object
     public int subMeshCount
     {
         get => _subMeshes.Length;
-        set => Array.Resize(ref _subMeshes, value >= 0 ? value : throw new ArgumentException("subMeshCount < 0"));
+        set => Array.Resize(ref _subMeshes, value);
     }
 
-    /// <summary>Changing it converts the indices; 16 bits refuses indices above 65535.</summary>
+    /// <summary>Changing it converts the indices.</summary>
     public IndexFormat indexFormat
     {
         get => _indexFormat;
-        set
-        {
-            int[] all = Indices();
-            if (value == IndexFormat.UInt16 && Array.Exists(all, i => i > ushort.MaxValue))
-                Debug.LogError("Mesh.indexFormat: the mesh has indices that do not fit into 16 bits");
-            else _indices = Pack(all, _indexFormat = value);
-        }
+        set => _indices = Pack(Indices(), _indexFormat = value);
     }
 
     public int vertexBufferCount => _streams.Length;
@@ -103,32 +87,18 @@ public sealed class Mesh : Object
     /// <summary>The attribute's byte offset within its stream, or -1 when the mesh has none.</summary>
     public int GetVertexAttributeOffset(VertexAttribute attr) => Find(attr) is int i && i >= 0 ? _offsets[i] : -1;
 
-    public SubMeshDescriptor GetSubMesh(int index) => _subMeshes[CheckSubMesh(index)];
+    public SubMeshDescriptor GetSubMesh(int index) => _subMeshes[index];
 
-    /// <summary>Sets one sub-mesh; unless the flags say not to, checks its indices against the vertex
-    /// count and measures its bounds and vertex range. The mesh's own bounds are left as they are.</summary>
+    /// <summary>Sets one sub-mesh. The mesh's own bounds are left as they are.</summary>
     public void SetSubMesh(int index, SubMeshDescriptor desc, MeshUpdateFlags flags = MeshUpdateFlags.Default)
-    {
-        CheckSubMesh(index);
-        int end = desc.indexStart + desc.indexCount;
-        if (desc.indexStart < 0 || desc.indexCount < 0 || end > IndexCount)
-            throw new ArgumentException($"Specified indexStart {desc.indexStart} and indexCount {desc.indexCount} "
-                                      + $"are out of range of the index buffer ({IndexCount})");
-        if ((flags & MeshUpdateFlags.DontValidateIndices) == 0)
-            for (int i = desc.indexStart; i < end; i++)
-                if ((uint)(IndexAt(i) + desc.baseVertex) >= (uint)_vertexCount)
-                    throw new ArgumentException($"Sub-mesh index {i} references vertex {IndexAt(i) + desc.baseVertex}"
-                                              + $" of {_vertexCount}");
-        _subMeshes[index] = (flags & MeshUpdateFlags.DontRecalculateBounds) != 0 ? desc : Measured(desc, vertices);
-    }
+        => _subMeshes[index] = desc;
 
-    /// <summary>The bounds of all vertices, and each sub-mesh's bounds and vertex range.</summary>
+    /// <summary>The bounds of all vertices.</summary>
     public void RecalculateBounds()
     {
         Vector3[] p = vertices;
         _bounds = p.Length == 0 ? default : new Bounds(p[0], Vector3.zero);
         foreach (var v in p) _bounds.Encapsulate(v);
-        for (int s = 0; s < _subMeshes.Length; s++) _subMeshes[s] = Measured(_subMeshes[s], p);
     }
 
     /// <summary>Each vertex's normal is the area-weighted mean of its triangles' normals, a triangle's
@@ -179,7 +149,6 @@ public sealed class Mesh : Object
     /// keep their data (up to the new count); everything else starts at zero.</summary>
     public void SetVertexBufferParams(int vertexCount, params VertexAttributeDescriptor[] attributes)
     {
-        if (vertexCount < 0) throw new ArgumentOutOfRangeException(nameof(vertexCount));
         var (attrs, offsets, strides) = MeshBytes.Layout(attributes);
         var data = new byte[strides.Length][];
         for (int s = 0; s < data.Length; s++) data[s] = new byte[vertexCount * strides[s]];
@@ -197,7 +166,6 @@ public sealed class Mesh : Object
     /// <summary>Sets the index count and format; the indices that still fit are kept.</summary>
     public void SetIndexBufferParams(int indexCount, IndexFormat format)
     {
-        if (indexCount < 0) throw new ArgumentOutOfRangeException(nameof(indexCount));
         int[] kept = Indices();
         Array.Resize(ref kept, indexCount);
         _indices = Pack(kept, _indexFormat = format);
@@ -207,37 +175,22 @@ public sealed class Mesh : Object
     /// stream from element meshBufferStart (both counted in elemSize), as SetVertexBufferData.</summary>
     public void InternalSetVertexBufferDataFromArray(int stream, Il2CppSystem.Array data, int dataStart,
         int meshBufferStart, int count, int elemSize, MeshUpdateFlags flags)
-    {
-        if (stream < 0 || stream >= _streams.Length)
-            throw new ArgumentOutOfRangeException(nameof(stream), $"Stream {stream} is not one of the mesh's {_streams.Length}");
-        MeshBytes.CopyIn(data, dataStart, meshBufferStart, count, elemSize, _streams[stream], "vertex");
-    }
+        => MeshBytes.CopyIn(data, dataStart, meshBufferStart, count, elemSize, _streams[stream]);
 
-    /// <summary>As the vertex call, into the index buffer; unless the flags say not to, the indices
-    /// written are checked against the vertex count.</summary>
+    /// <summary>As the vertex call, into the index buffer.</summary>
     public void InternalSetIndexBufferDataFromArray(Il2CppSystem.Array data, int dataStart, int meshBufferStart,
         int count, int elemSize, MeshUpdateFlags flags)
-    {
-        MeshBytes.CopyIn(data, dataStart, meshBufferStart, count, elemSize, _indices, "index");
-        if ((flags & MeshUpdateFlags.DontValidateIndices) != 0) return;
-        for (int i = meshBufferStart * elemSize / IndexSize; i < (meshBufferStart + count) * elemSize / IndexSize; i++)
-            if (IndexAt(i) >= _vertexCount)
-                throw new ArgumentException($"Index {i} ({IndexAt(i)}) is out of bounds of the vertex count ({_vertexCount})");
-    }
+        => MeshBytes.CopyIn(data, dataStart, meshBufferStart, count, elemSize, _indices);
 
     /// <summary>A copy of one vertex stream: vertexCount elements of the stream's stride.</summary>
     public GraphicsBuffer GetVertexBuffer(int index)
-    {
-        if (index < 0 || index >= _streams.Length)
-            throw new ArgumentOutOfRangeException(nameof(index), $"Vertex buffer {index} is not one of the mesh's {_streams.Length}");
-        return new GraphicsBuffer((byte[])_streams[index].Clone(), _vertexCount, _strides[index]);
-    }
+        => new GraphicsBuffer((byte[])_streams[index].Clone(), _vertexCount, _strides[index]);
 
     /// <summary>A copy of the index buffer: elements of 2 or 4 bytes, by the index format.</summary>
     public GraphicsBuffer GetIndexBuffer() => new GraphicsBuffer((byte[])_indices.Clone(), IndexCount, IndexSize);
 
-    /// <summary>Sends the mesh to the GPU; true marks it no longer readable (see the note on top).</summary>
-    public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
+    /// <summary>Sends the mesh to the GPU: nothing to do here.</summary>
+    public void UploadMeshData(bool markNoLongerReadable) { }
 
     private int IndexSize => _indexFormat == IndexFormat.UInt32 ? 4 : 2;
     private int IndexCount => _indices.Length / IndexSize;
@@ -254,26 +207,6 @@ public sealed class Mesh : Object
             if (wide) BitConverter.TryWriteBytes(b.AsSpan(i * 4), indices[i]);
             else BitConverter.TryWriteBytes(b.AsSpan(i * 2), (ushort)indices[i]);
         return b;
-    }
-
-    private int CheckSubMesh(int index) => index >= 0 && index < _subMeshes.Length ? index
-        : throw new IndexOutOfRangeException($"Specified sub mesh ({index}) is out of range. Must be greater or equal "
-                                           + $"to 0 and less than subMeshCount ({_subMeshes.Length}).");
-
-    // The sub-mesh with its bounds and vertex range measured from the vertices its indices use.
-    private SubMeshDescriptor Measured(SubMeshDescriptor d, Vector3[] p)
-    {
-        int lo = int.MaxValue, hi = -1;
-        Bounds b = default;
-        for (int i = d.indexStart; i < d.indexStart + d.indexCount && i < IndexCount; i++)
-        {
-            int v = IndexAt(i) + d.baseVertex;
-            if ((uint)v >= (uint)p.Length) continue;
-            if (hi < 0) b = new Bounds(p[v], Vector3.zero); else b.Encapsulate(p[v]);
-            lo = Math.Min(lo, v); hi = Math.Max(hi, v);
-        }
-        d.bounds = b; d.firstVertex = hi < 0 ? 0 : lo; d.vertexCount = hi < 0 ? 0 : hi - lo + 1;
-        return d;
     }
 
     private int Find(VertexAttribute a) => Array.FindIndex(_attrs, d => d.attribute == a);
@@ -309,14 +242,11 @@ public sealed class Mesh : Object
             Buffer.BlockCopy(values, v * dim * 4, _streams[_attrs[i].stream], v * stride + _offsets[i], dim * 4);
     }
 
-    // A per-vertex channel besides positions: null or empty removes it, a wrong length is refused.
-    private void SetChannel(VertexAttribute a, string what, float[] values, int dim)
+    // A per-vertex channel besides positions: null or empty removes it.
+    private void SetChannel(VertexAttribute a, float[] values, int dim)
     {
         int count = values == null ? 0 : values.Length / dim;
         if (count == 0) { if (Find(a) >= 0) Write(a, dim, null, _vertexCount); }
-        else if (count != _vertexCount)
-            Debug.LogError($"Mesh.{what} is out of bounds. "
-                         + "The supplied array needs to be the same size as the Mesh.vertices array.");
         else Write(a, dim, values, count);
     }
 

@@ -15,8 +15,6 @@ public enum MeshUpdateFlags
 {
     Default = 0,
     DontValidateIndices = 1,
-    DontResetBoneBounds = 2,
-    DontNotifyMeshUsers = 4,
     DontRecalculateBounds = 8,
 }
 
@@ -28,9 +26,6 @@ public struct SubMeshDescriptor
     public MeshTopology topology { get; set; }
     /// <summary>Added to every index of the range before it is used.</summary>
     public int baseVertex { get; set; }
-    public Bounds bounds { get; set; }
-    public int firstVertex { get; set; }
-    public int vertexCount { get; set; }
 
     public SubMeshDescriptor(int indexStart, int indexCount, MeshTopology topology = MeshTopology.Triangles)
     {
@@ -38,11 +33,5 @@ public struct SubMeshDescriptor
         this.indexCount = indexCount;
         this.topology = topology;
         baseVertex = 0;
-        bounds = default;
-        firstVertex = 0;
-        vertexCount = 0;
     }
-
-    public override string ToString()
-        => $"(topo={topology} indices={indexStart},{indexCount} vertices={firstVertex},{vertexCount} basevertex={baseVertex} bounds={bounds})";
 }

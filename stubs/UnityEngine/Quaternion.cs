@@ -1,12 +1,10 @@
 // Stand-in for UnityEngine's Quaternion, not the real engine: rotations with Unity's conventions
-// (Euler angles in degrees applied z, then x, then y; LookRotation's +z forward and +y up;
-// == when the dot product is within 1e-6 of 1).
+// (Euler angles in degrees applied z, then x, then y; LookRotation's +z forward and +y up).
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Quaternion : IEquatable<Quaternion>
+public struct Quaternion
 {
     private const float DotTolerance = 0.000001f;
 
@@ -36,14 +34,6 @@ public struct Quaternion : IEquatable<Quaternion>
         Vector3 t = Vector3.Cross(u, point) * 2f;
         return point + t * rotation.w + Vector3.Cross(u, t);
     }
-
-    /// <summary>Whether the two describe (nearly) the same rotation, by their dot product.</summary>
-    public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - DotTolerance;
-    public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
-    public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-    public override bool Equals(object other) => other is Quaternion q && Equals(q);
-    public override int GetHashCode() => HashCode.Combine(x, y, z, w);
 
     /// <summary>A turn of angle degrees about axis; identity for a zero axis.</summary>
     public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -79,7 +69,6 @@ public struct Quaternion : IEquatable<Quaternion>
             else { ay = Math.Atan2(-m20, m00); az = 0; }   // gimbal lock: only y - z is known
             return new Vector3(Wrap(ax), Wrap(ay), Wrap(az));
         }
-        set => this = Euler(value);
     }
 
     private static float Wrap(double radians)
@@ -94,11 +83,6 @@ public struct Quaternion : IEquatable<Quaternion>
 
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
     {
-        if (forward.sqrMagnitude < 1e-20f)
-        {
-            Debug.Log("Look rotation viewing vector is zero");
-            return identity;
-        }
         Vector3 f = forward.normalized;
         Vector3 r = Vector3.Cross(upwards, f);
         // upwards along forward (or zero): the shortest turn from +z to forward
@@ -157,32 +141,6 @@ public struct Quaternion : IEquatable<Quaternion>
     /// <summary>The opposite rotation (the conjugate, for a unit quaternion).</summary>
     public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
-    /// <summary>Spherical interpolation the short way round, t clamped to 0..1.</summary>
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-    private static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-    {
-        float cos = Dot(a, b);
-        if (cos < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); cos = -cos; }
-        float wa, wb;
-        if (cos > 0.9995f) { wa = 1f - t; wb = t; }
-        else
-        {
-            double theta = Math.Acos(cos), sin = Math.Sin(theta);
-            wa = (float)(Math.Sin((1 - t) * theta) / sin);
-            wb = (float)(Math.Sin(t * theta) / sin);
-        }
-        return new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w).normalized;
-    }
-
-    /// <summary>From turned towards to by at most maxDegreesDelta, never past it.</summary>
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-    {
-        float angle = Angle(from, to);
-        if (angle == 0f) return to;
-        return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
-    }
-
     /// <summary>The angle in degrees of the turn between two rotations, 0..180.</summary>
     public static float Angle(Quaternion a, Quaternion b)
     {
@@ -199,7 +157,4 @@ public struct Quaternion : IEquatable<Quaternion>
             return m < Mathf.Epsilon ? identity : new Quaternion(x / m, y / m, z / m, w / m);
         }
     }
-
-    public override string ToString()
-        => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
 }

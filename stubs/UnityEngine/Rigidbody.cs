@@ -54,6 +54,19 @@ public sealed class Rigidbody : Component
         transform.position += velocity * dt;
         float turn = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
         if (turn > 0f) transform.rotation = Quaternion.AngleAxis(turn, angularVelocity.normalized) * transform.rotation;
+        // The ground holds the body up: its lowest collider rests on the terrain (a body on wheels
+        // is held by them).
+        var terrain = Terrain.activeTerrain;
+        if (GetComponentInChildren<WheelCollider>(true) != null) return;
+        float low = float.MaxValue;
+        foreach (var c in GetComponentsInChildren<Collider>())
+            if (!c.isTrigger && c.enabled && c is not TerrainCollider) low = Mathf.Min(low, c.bounds.min.y);
+        float under = terrain != null && low < float.MaxValue ? terrain.SampleHeight(transform.position) - low : 0f;
+        if (under > 0f)
+        {
+            transform.position += Vector3.up * under;
+            if (velocity.y < 0f) velocity = new Vector3(velocity.x, 0f, velocity.z);
+        }
     }
 }
 

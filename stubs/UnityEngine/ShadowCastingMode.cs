@@ -6,6 +6,4 @@ public enum ShadowCastingMode
 {
     Off = 0,
     On = 1,
-    TwoSided = 2,
-    ShadowsOnly = 3,
 }

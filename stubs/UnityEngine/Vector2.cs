@@ -1,7 +1,5 @@
-// Stand-in for UnityEngine's Vector2, not the real engine: a pair of floats, for texture
-// coordinates and flat distances.
+// Stand-in for UnityEngine's Vector2, not the real engine: a pair of floats.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
@@ -17,7 +15,4 @@ public struct Vector2
         float dx = a.x - b.x, dy = a.y - b.y;
         return (float)Math.Sqrt(dx * dx + dy * dy);
     }
-
-    public override string ToString()
-        => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }

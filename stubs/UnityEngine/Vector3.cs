@@ -8,7 +8,6 @@ namespace UnityEngine;
 public struct Vector3 : IEquatable<Vector3>
 {
     private const float Tiny = 1e-5f;             // below this length a vector normalises to zero
-    private const float TinyNormalSqr = 1e-15f;   // below this product of lengths an angle is 0
 
     public float x;
     public float y;
@@ -19,26 +18,8 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 zero => new Vector3(0f, 0f, 0f);
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public static Vector3 up => new Vector3(0f, 1f, 0f);
-    public static Vector3 down => new Vector3(0f, -1f, 0f);
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
-    public static Vector3 back => new Vector3(0f, 0f, -1f);
     public static Vector3 right => new Vector3(1f, 0f, 0f);
-    public static Vector3 left => new Vector3(-1f, 0f, 0f);
-
-    public float this[int index]
-    {
-        get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-        set
-        {
-            switch (index)
-            {
-                case 0: x = value; break;
-                case 1: y = value; break;
-                case 2: z = value; break;
-                default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-            }
-        }
-    }
 
     public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
     public float sqrMagnitude => x * x + y * y + z * z;
@@ -52,8 +33,6 @@ public struct Vector3 : IEquatable<Vector3>
             return m > Tiny ? this / m : zero;
         }
     }
-
-    public void Normalize() => this = normalized;
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -90,39 +69,11 @@ public struct Vector3 : IEquatable<Vector3>
     /// <summary>Component by component product.</summary>
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-    /// <summary>The vector's part along onNormal; zero when onNormal is (nearly) zero.</summary>
-    public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-    {
-        float sqr = Dot(onNormal, onNormal);
-        return sqr < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqr);
-    }
-
     /// <summary>The vector less its part along the plane's normal.</summary>
     public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
     {
         float sqr = Dot(planeNormal, planeNormal);
         return sqr < Mathf.Epsilon ? vector : vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-    }
-
-    /// <summary>The unsigned angle between two vectors in degrees, 0..180; 0 if either is (nearly) zero.</summary>
-    public static float Angle(Vector3 from, Vector3 to)
-    {
-        float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-        if (denominator < TinyNormalSqr) return 0f;
-        float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-        return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-    }
-
-    /// <summary>Angle, negative when the turn from `from` to `to` is clockwise seen down the axis.</summary>
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        => Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-
-    /// <summary>The vector shortened to maxLength if it is longer.</summary>
-    public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-    {
-        float sqr = vector.sqrMagnitude;
-        if (sqr <= maxLength * maxLength) return vector;
-        return vector * (maxLength / (float)Math.Sqrt(sqr));
     }
 
     public static Vector3 Min(Vector3 lhs, Vector3 rhs)
@@ -132,9 +83,7 @@ public struct Vector3 : IEquatable<Vector3>
         => new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
 
     /// <summary>As Unity: two decimals, invariant culture, "(1.00, 2.00, 3.00)".</summary>
-    public override string ToString() => ToString("F2");
-
-    public string ToString(string format)
-        => "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture)
-         + ", " + z.ToString(format, CultureInfo.InvariantCulture) + ")";
+    public override string ToString()
+        => "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture)
+         + ", " + z.ToString("F2", CultureInfo.InvariantCulture) + ")";
 }

@@ -83,7 +83,7 @@ void State()
                 ? $"{pick(World.FromRest(p)) + 0f:0.0}" : "-";
         float Signed(float a) => MathF.Round(a > 180f ? a - 360f : a, 1);
         var seats = string.Join(", ", cart._seatedPlayers.Select((who, i) => who == null ? null : $"{(i == cart.GetDriverSlotIndex() ? "driver" : "seat " + i)}={who}").Where(s => s != null));
-        Console.WriteLine($"{cart.name}: at {Show(t.position)} heading {t.eulerAngles.y:0.0} speed {cart._rigidbody.velocity.magnitude:0.00} m/s"
+        Console.WriteLine($"{cart.name}: at {Show(t.position)} heading {t.eulerAngles.y:0.0} pitch {-Signed(t.eulerAngles.x):0.0} speed {Vector3.Dot(cart._rigidbody.velocity, t.forward):0.00} m/s"
             + $" cab {Angle("ExcavatorAMainExcavatorMeshLOD0", e => Signed(e.y))} boom {Angle("ExcavatorABoomMeshLOD0", e => -Signed(e.x))}"
             + $" arm {Angle("ExcavatorAArmMeshLOD0", e => Signed(e.x))} bucket {Angle("ExcavatorABucketMeshLOD0", e => Signed(e.x))}"
             + $" seats: {(seats.Length > 0 ? seats : "empty")}");

@@ -89,11 +89,11 @@ public class DriveTests
     [Fact]
     public void CabScreenShowsTheBucketRedWhenPressing()
     {
-        var d = Host.Driving();
+        var d = Host.Driving("[Parts]\nArmForce = 0\n");
         bool Red() => ScreenPixels(d).Any(p => p == (235, 40, 30));
         Engine.Run(0.5f);
         Assert.False(Red());
-        // The boom lowered to its lowest puts the bucket into the ground.
+        // The boom lowered puts the bucket into the ground, as deep as GroundDepth.
         World.Controls(-1f, 0f, true, false);
         Engine.Run(2f);
         Assert.True(d.Shown.BucketPressing);

@@ -24,7 +24,7 @@ public class ExcavatorsTests
         World.WalkTo(10f, -55f);
         Engine.Run(0.1f);
         var made = Assert.Single(Excavators.Made);
-        Assert.Equal(new Vector3(10f, 0f, 20f), made.Cart.transform.position);
+        Assert.True(Vector3.Distance(new Vector3(10f, 0f, 20f), made.Cart.transform.position) < 0.05f);
     }
 
     [Fact]

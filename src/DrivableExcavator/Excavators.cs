@@ -43,6 +43,9 @@ public partial class Excavators : MonoBehaviour
         // The model's own solid colliders, which the shape replaces while it is driven here.
         internal Collider[] Boxes;
         internal CabScreen Screen;
+        internal List<ArmNear> Near;
+        // The deepest press of boom, arm and bucket at the last physics step.
+        internal (float Depth, Vector3 Point, Vector3 Normal) Pressed;
         internal List<TrackBelt> Belts;
         internal readonly Sounds Sounds = new();
         internal readonly MouseStick Stick = new();
@@ -162,6 +165,7 @@ public partial class Excavators : MonoBehaviour
         d.Shapes = Plugin.ModelCollides.Value ? Fittings.Shapes(model) : new List<Fittings.Shape>();
         d.Contact = Fittings.Fit(cart, model, d.Shapes, out d.Seating, d.Zones);
         d.Rig = new ModelRig(model);
+        d.Near = Reach(d.Rig);
         if (Plugin.ScareCreatures.Value) d.Fear = Fittings.Fear(model);
         d.Screen = CabScreen.Make(d.Seating?.Cab);
         d.Belts = TrackBelt.For(cart.transform, model);

@@ -16,10 +16,12 @@ public partial class Excavators
     private void FixedUpdate()
     {
         float dt = Time.fixedDeltaTime;
+        var driven = Driven();
         foreach (var d in _made)
         {
             var cart = d.Cart;
             if (cart == null) continue;
+            if (d == driven) Push(d, dt);
             var body = cart._rigidbody;
             var t = cart.transform;
             // Realistic at factor 0.35 gives 0.35 of the golf cart's 14 m/s: 4.9 m/s.
@@ -117,6 +119,7 @@ public partial class Excavators
     private static void Work(Drivable d, float speed, Vector2 mouse, float dt)
     {
         var cart = d.Cart;
+        var before = d.Pose;
         bool Held(VehicleButton b) => b == VehicleButton.HandBrake ? cart._handBrakeInput : cart._boostInput;
         bool turret = Held(Plugin.TurretBoomButton.Value), arm = Held(Plugin.ArmBucketButton.Value);
         // Below WorkMaxSpeed a held work button takes steer and throttle for the parts, and the
@@ -127,7 +130,13 @@ public partial class Excavators
             cart._throttleInput = cart._steerInput = 0f;
             cart._handBrakeInput = cart._boostInput = false;
         }
-        if (!Plugin.MouseWork.Value) return;
+        if (Plugin.MouseWork.Value) Mouse(d, mouse, dt);
+        if (!before.Equals(d.Pose)) Refuse(d, before);
+    }
+
+    // Mouse work: the held button and the mouse's movement, in the MouseMode chosen.
+    private static void Mouse(Drivable d, Vector2 mouse, float dt)
+    {
         bool left = Input.GetMouseButton(0), right = Input.GetMouseButton(1);
         if (Plugin.Mouse.Value == MouseMode.HoldSpeed)
         {
@@ -160,13 +169,14 @@ public partial class Excavators
         }
         if (contact != null)
             foreach (var trigger in contact.Triggers) trigger.SetActive(set.Contacts);
+        foreach (var near in d.Near) near.gameObject.SetActive(set.Shape);
         if (set.PoseWrites) d.Rig.Apply(d.Pose);
         if (ModLog.Changed(d.Cart.GetInstanceID(), "collision", (set.Shape ? 1 : 0) | (set.Contacts ? 2 : 0) | (set.PoseWrites ? 4 : 0)))
         {
             var tracks = d.Rig.Tracks;
             int moving = d.Shapes.FindAll(s => tracks == null || !s.Transform.IsChildOf(tracks)).Count;
             int movingBoxes = Array.FindAll(d.Boxes, b => tracks == null || !b.transform.IsChildOf(tracks)).Length;
-            var (scans, states, poses) = CollisionPlan.Cost(set, d.Shapes.Count, moving, d.Boxes.Length, movingBoxes, 0, contact?.Triggers.Count ?? 0);
+            var (scans, states, poses) = CollisionPlan.Cost(set, d.Shapes.Count, moving, d.Boxes.Length, movingBoxes, d.Near.Count, contact?.Triggers.Count ?? 0);
             ModLog.Trace($"Excavator collision set on '{d.Model.name}': shape {set.Shape}, contacts {set.Contacts}, pose writes {set.PoseWrites}; cost {scans} filter passes, {states} trigger states, {poses} pose writes");
         }
         // Moving forward at 1 m/s or more with a driver: only the front zones are on.

@@ -72,23 +72,28 @@ public class GolfCartController : MonoBehaviour
         if (_rigidbody == null || _rigidbody.isKinematic) return;
         float dt = Time.fixedDeltaTime;
         var t = transform;
-        // The springs hold the body on the ground under it, level across, its heading kept.
+        // The wheels' springs: each wheel's lowest point is held out of the ground by an impulse at it
+        // that stops its sinking and lifts it back out, so the body rests, rocks and tilts on them.
         var terrain = Terrain.activeTerrain;
-        float ground = terrain != null ? terrain.SampleHeight(t.position) : 0f;
-        var p = t.position;
-        var v = _rigidbody.velocity;
-        if (p.y <= ground + 0.01f)
-        {
-            t.position = new Vector3(p.x, ground, p.z);
-            v.y = Mathf.Max(v.y, 0f);
-            _rigidbody.angularVelocity = new Vector3(0f, _rigidbody.angularVelocity.y, 0f);
-            t.rotation = Quaternion.Euler(0f, t.rotation.eulerAngles.y, 0f);
-            // gravity is carried by the wheels
-            v.y += -Physics.gravity.y * dt;
-        }
+        var body = _rigidbody;
+        var wheels = new[] { _frontLeftWheelCollider, _frontRightWheelCollider, _rearLeftWheelCollider, _rearRightWheelCollider };
+        bool grounded = false;
+        for (int pass = 0; pass < 4; pass++)
+            foreach (var w in wheels)
+            {
+                var bottom = w.transform.TransformPoint(w.center) - t.up * (w.radius + w.suspensionDistance);
+                float depth = (terrain != null ? terrain.SampleHeight(bottom) : 0f) - bottom.y;
+                if (depth <= 0f) continue;
+                grounded = true;
+                var arm = Vector3.Cross(bottom - body.worldCenterOfMass, Vector3.up);
+                float wanted = depth * 0.2f / dt - body.GetPointVelocity(bottom).y;
+                if (wanted > 0f) body.AddForceAtPosition(Vector3.up * (wanted / (1f / body.mass + arm.sqrMagnitude / body.Inertia)), bottom, ForceMode.Impulse);
+            }
+        if (!grounded) return;
+        var v = body.velocity;
         // The drive along the cart's forward: throttle pulls toward the top speed, the hand brake and
         // a released throttle slow it, boost raises the top speed.
-        var forward = t.forward;
+        var forward = Vector3.ProjectOnPlane(t.forward, Vector3.up).normalized;
         float speed = Vector3.Dot(v, forward);
         float top = _maxSpeed * (_boostInput ? _boostFactor : 1f);
         float force = 0f;
@@ -102,7 +107,7 @@ public class GolfCartController : MonoBehaviour
         float wheelbase = _frontLeftWheelCollider != null && _rearLeftWheelCollider != null
             ? Mathf.Max(0.5f, Mathf.Abs(_frontLeftWheelCollider.center.z - _rearLeftWheelCollider.center.z)) : 1.9f;
         float yawRate = newSpeed / wheelbase * Mathf.Tan(_steerInput * 30f * Mathf.Deg2Rad);
-        _rigidbody.angularVelocity = new Vector3(0f, yawRate, 0f);
+        _rigidbody.angularVelocity = Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up) + Vector3.up * yawRate;
         foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = _steerInput * 30f;
         // its own sounds: the motor while driven, the wheels and bumps while rolling, the beeps backwards
         bool driven = _seatedPlayers[_driverSlot] != null;

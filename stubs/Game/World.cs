@@ -44,7 +44,7 @@ public static class World
         Solid("Tree", new Vector3(10f, 4f, 32f), new Vector3(0.6f, 8f, 0.6f)).AddComponent<Sons.Gameplay.TreeCutting.TreeSwapper>();
         Solid("Building piece", new Vector3(30f, 1.5f, 20f), new Vector3(4f, 3f, 0.3f)).AddComponent<Sons.Crafting.Structures.ScrewStructureDestruction>();
         Solid("Crate", new Vector3(9f, 0.4f, 34f), new Vector3(0.8f, 0.8f, 0.8f)).AddComponent<BreakableObject>();
-        Solid("Rock", new Vector3(14f, 0.6f, 14f), new Vector3(1.5f, 1.2f, 1.5f));
+        Solid("Rock", new Vector3(-13.5f, 0.6f, 29.65f), new Vector3(1.5f, 1.2f, 1.5f));
         var log = Solid("Log", new Vector3(10f, 0.25f, 27f), new Vector3(3f, 0.5f, 0.5f));
         log.AddComponent<Rigidbody>().mass = 225f;
 

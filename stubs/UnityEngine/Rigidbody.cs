@@ -39,8 +39,8 @@ public sealed class Rigidbody : Component
     public void MovePosition(Vector3 p) => transform.position = p;
     public void MoveRotation(Quaternion r) => transform.rotation = r;
 
-    // A body's resistance to turning, taken as that of a 2 m ball of its mass.
-    private float Inertia => mass * 0.4f;
+    /// <summary>A body's resistance to turning, the same about every axis: its mass 4 m from the centre.</summary>
+    public float Inertia => mass * 16f;
 
     /// <summary>One physics step: gathered forces and gravity change the velocity, the velocity moves the body.</summary>
     internal void Step(float dt)

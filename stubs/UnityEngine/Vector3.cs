@@ -50,6 +50,12 @@ public struct Vector3 : IEquatable<Vector3>
     public override bool Equals(object other) => other is Vector3 v && Equals(v);
     public override int GetHashCode() => HashCode.Combine(x, y, z);
 
+    public static float Angle(Vector3 from, Vector3 to)
+    {
+        float d = Mathf.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+        return d < 1e-15f ? 0f : Mathf.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
+    }
+
     public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
 
     public static Vector3 Cross(Vector3 lhs, Vector3 rhs) => new Vector3(

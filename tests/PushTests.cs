@@ -1,0 +1,36 @@
+using Sons.StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace DrivableExcavator.Tests;
+
+// J14: boom, arm and bucket pressing into the ground push the machine; deeper moves are refused.
+public class PushTests
+{
+    private static float Pitch(Excavators.Drivable d) => Vector3.Angle(d.Cart.transform.up, Vector3.up);
+
+    [Fact]
+    public void BoomLoweredIntoTheGroundLiftsTheFrontUpToTheTiltLimit()
+    {
+        var d = Host.Driving("[Parts]\nMaxLiftTilt = 5\n");
+        // The boom lowered: the work button with the throttle back.
+        World.Controls(-1f, 0f, true, false);
+        Engine.Run(1f);
+        Assert.True(d.Contact.Pushing || Pitch(d) > 2f);
+        Engine.Run(2f);
+        Assert.InRange(Pitch(d), 4f, 6.5f);
+        // Past the tilt the parts only hold the machine: the boom goes no deeper.
+        Assert.True(d.Pose.Boom > Plugin.BoomMin.Value);
+    }
+
+    [Fact]
+    public void WithNoArmForceTheBoomStopsAtTheGroundDepth()
+    {
+        var d = Host.Driving("[Parts]\nArmForce = 0\n");
+        World.Controls(-1f, 0f, true, false);
+        Engine.Run(3f);
+        Assert.InRange(Pitch(d), -0.5f, 0.5f);
+        Assert.InRange(d.Pose.Boom, -15f, -5f);
+        Assert.InRange(d.Pressed.Depth, 0.01f, Plugin.GroundDepth.Value + 0.01f);
+    }
+}

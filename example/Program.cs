@@ -14,8 +14,10 @@ using Sons.Gameplay;
 using Sons.StandIn;
 using UnityEngine;
 
-var configFolder = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "DrivableExcavator-example", "config");
-Paths.SetConfigPath(configFolder);
+// The game's folder: the plug-in's config in BepInEx/config, the save game in Saves/1.
+var game = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "DrivableExcavator-example");
+var saves = Path.Combine(game, "Saves", "1");
+Paths.SetConfigPath(Path.Combine(game, "BepInEx", "config"));
 Console.WriteLine($"config folder: {Paths.ConfigPath}");
 
 // As BepInEx: every BasePlugin with a BepInPlugin attribute in the plug-in's assembly is made and
@@ -27,7 +29,7 @@ foreach (var type in mod.GetTypes().Where(t => typeof(BasePlugin).IsAssignableFr
     plugin = (BasePlugin)Activator.CreateInstance(type);
     plugin.Load();
 }
-World.Enter();
+World.Enter(saves);
 
 float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 string line;
@@ -50,7 +52,8 @@ while ((line = Console.ReadLine()) != null)
             case "fearoff": foreach (var fear in UnityEngine.Object.FindObjectsOfType<Sons.Ai.Vail.StimuliTypes.ScaryObject>()) if (fear.name == "DrivableExcavatorFear") fear.enabled = false; break;
             case "set": Set(w[1], string.Join(' ', w.Skip(2))); break;
             case "quit": World.Quit(); Console.WriteLine("in the menu"); break;
-            case "enter": World.Enter(); Console.WriteLine("game entered"); break;
+            case "enter": World.Enter(saves); Console.WriteLine("game entered"); break;
+            case "save": Sons.Save.SaveGame.Save(); Console.WriteLine($"game saved in {saves}"); break;
             case "exit": return;
             default: Console.WriteLine($"unknown command '{w[0]}' (see README.md)"); break;
         }

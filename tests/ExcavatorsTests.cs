@@ -37,7 +37,7 @@ public class ExcavatorsTests
         Assert.Equal(2, Host.Log.Count(l => l.Contains("group 'ExcavatorGroup' not found")));
 
         World.Quit();
-        World.Enter();
+        World.Enter(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "save"));
         Engine.Run(5.1f);
         Assert.Contains(Host.Log, l => l.StartsWith("Excavator search: 2 excavators found, 2 loaded"));
         Assert.Empty(Excavators.Made);

@@ -37,7 +37,7 @@ internal static class Host
         Log.Clear();
         var plugin = new Plugin();
         plugin.Load();
-        if (enter) World.Enter();
+        if (enter) World.Enter(Path.Combine(folder, "save"));
         return plugin;
     }
 

@@ -34,6 +34,9 @@ public partial class Excavators : MonoBehaviour
     {
         internal GolfCartController Cart;
         internal Transform Model;
+        // The standing excavator's key, and the network id the players know it by.
+        internal string Key;
+        internal ulong NetId;
         internal Fittings.Seating Seating;
         internal TrackContact.Vehicle Contact;
         internal readonly List<Fittings.Zone> Zones = new();
@@ -91,6 +94,8 @@ public partial class Excavators : MonoBehaviour
     // Looks for the world's group of excavators; not found, it tries again ScanSeconds later.
     private void Scan()
     {
+        // The saved excavators are read once a game, before the group is looked for.
+        _saved ??= Read();
         var clock = System.Diagnostics.Stopwatch.StartNew();
         var group = GameObject.Find(GroupName);
         ModLog.Trace($"Excavator search: group '{GroupName}' {(group != null ? "found" : "not found")}, search cost {clock.Elapsed.TotalMilliseconds:0.0} ms");
@@ -100,6 +105,7 @@ public partial class Excavators : MonoBehaviour
             return;
         }
         _group = group.transform;
+        Restore();
         // The excavators the game loaded before the group was found are made drivable now; the
         // later ones come through Loaded. A copy of the children, as making one drivable takes it
         // out of the group.
@@ -115,6 +121,7 @@ public partial class Excavators : MonoBehaviour
     {
         _inGame = false;
         _group = null;
+        _saved = null;
         foreach (var d in _made) d.Sounds.Stop();
         _made.Clear();
         ModLog.Trace("Excavator: game left, the next game searches again");
@@ -139,14 +146,15 @@ public partial class Excavators : MonoBehaviour
 
     // A hidden golf cart is put under the model and carries it; the model gets its collision
     // shape, seats, prompts, damage zones, contact triggers, map icon, pose rig and fear.
-    private void MakeDrivable(Transform model)
+    private Drivable MakeDrivable(Transform model)
     {
         if (_cartPrefab == null) _cartPrefab = CartPrefab();
         if (_cartPrefab == null)
         {
             Plugin.Logger.LogError("Excavator: the game's golf cart was not found, the excavators stay scenery");
-            return;
+            return null;
         }
+        string key = Key(model);
         // The prefab is kept inactive, so the copy is switched on to live in the world.
         var cart = Instantiate(_cartPrefab.gameObject, model.position, model.rotation).GetComponent<GolfCartController>();
         cart.name = "DrivableExcavator " + model.name;
@@ -160,7 +168,7 @@ public partial class Excavators : MonoBehaviour
         model.localPosition = new Vector3(Plugin.ModelX.Value, Plugin.ModelY.Value, Plugin.ModelZ.Value);
         model.localRotation = Quaternion.Euler(0f, Plugin.ModelYaw.Value, 0f);
 
-        var d = new Drivable { Cart = cart, Model = model };
+        var d = new Drivable { Cart = cart, Model = model, Key = key, NetId = NetId(key) };
         d.Boxes = Array.FindAll(model.GetComponentsInChildren<Collider>(true), c => !c.isTrigger && c.enabled);
         d.Shapes = Plugin.ModelCollides.Value ? Fittings.Shapes(model) : new List<Fittings.Shape>();
         d.Contact = Fittings.Fit(cart, model, d.Shapes, out d.Seating, d.Zones);
@@ -183,7 +191,8 @@ public partial class Excavators : MonoBehaviour
         for (int i = 0; i < wheels.Length; i++) d.Wheels[i] = (wheels[i].center, wheels[i].suspensionSpring);
         Tune(d);
         _made.Add(d);
-        ModLog.Trace($"Excavator vehicle created for '{model.name}' at {cart.transform.position}, {_made.Count} drivable");
+        ModLog.Trace($"Excavator vehicle created for '{key}' at {cart.transform.position}, {_made.Count} drivable");
+        return d;
     }
 
     // The game's golf cart prefab: the one golf cart that is not in the world.

@@ -21,9 +21,10 @@ public static class World
     /// <summary>Where the two standing excavators stand and which way they face.</summary>
     public static readonly (Vector3 At, float Yaw)[] Excavators = { (new Vector3(10f, 0f, 20f), 0f), (new Vector3(-20f, 0f, 30f), 90f) };
 
-    /// <summary>Enters a game: the scene is loaded and the player stands at the start.</summary>
-    public static void Enter()
+    /// <summary>Enters a game saved in the given folder: the scene is loaded and the player stands at the start.</summary>
+    public static void Enter(string saveFolder)
     {
+        Sons.Save.SaveGame.Folder = saveFolder;
         if (_cartPrefab == null) _cartPrefab = GolfCartPrefab();
         if (!FMOD_StudioSystem.TryGetInstance(out _, false)) Sounds(FMOD_StudioSystem.Create());
         var terrain = new GameObject("Terrain") { layer = LayerMask.NameToLayer("Terrain") };
@@ -72,6 +73,7 @@ public static class World
     {
         Engine.LoadScene();
         LocalPlayer.Transform = null;
+        Sons.Save.SaveGame.Folder = null;
         _seat = (-1, null);
     }
 

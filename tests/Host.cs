@@ -29,6 +29,7 @@ internal static class Host
         World.Quit();
         Engine.Reset();
         FMOD_StudioSystem.Reset();
+        Sons.Multiplayer.Lobby.Carried.Clear();
         new Harmony("galteno.sotf.drivableexcavator").UnpatchAll("galteno.sotf.drivableexcavator");
         folder ??= Path.Combine(Path.GetTempPath(), "DrivableExcavator-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);

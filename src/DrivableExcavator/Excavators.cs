@@ -54,6 +54,8 @@ public partial class Excavators : MonoBehaviour
         internal readonly MouseStick Stick = new();
         internal readonly ScreenState Shown = new();
         internal Joints Pose;
+        // The angles another player sent for it, null until some arrive.
+        internal Joints? Target;
         // Forward speed after the last hold, turn rate in degrees a second, the speed the screen shows.
         internal float Speed, TurnRate, ShownSpeed;
         // When the game switched the fear off, -1 while it is on.
@@ -191,7 +193,7 @@ public partial class Excavators : MonoBehaviour
         for (int i = 0; i < wheels.Length; i++) d.Wheels[i] = (wheels[i].center, wheels[i].suspensionSpring);
         Tune(d);
         _made.Add(d);
-        ModLog.Trace($"Excavator vehicle created for '{key}' at {cart.transform.position}, {_made.Count} drivable");
+        ModLog.Trace($"Excavator vehicle created for '{key}' (network id {d.NetId}) at {cart.transform.position}, {_made.Count} drivable");
         return d;
     }
 

@@ -65,6 +65,7 @@ public partial class Excavators
         var driven = Driven();
         // An excavator the game unloaded goes silent and out of the list.
         _made.RemoveAll(d => d.Cart == null && Gone(d));
+        Sync(driven);
         foreach (var d in _made)
         {
             try { Frame(d, d == driven, mouse, dt); }
@@ -91,6 +92,7 @@ public partial class Excavators
 
         var before = d.Pose;
         if (drivenHere) Work(d, speed, mouse, dt);
+        else if (d.Target is Joints target) d.Pose = Follow(d.Pose, target, dt);
         bool moved = !before.Equals(d.Pose);
         Collide(d, drivenHere, driver, speed, moved);
 

@@ -74,6 +74,7 @@ public static class World
         Engine.LoadScene();
         LocalPlayer.Transform = null;
         Sons.Save.SaveGame.Folder = null;
+        Sons.Multiplayer.Lobby.Leave();
         _seat = (-1, null);
     }
 

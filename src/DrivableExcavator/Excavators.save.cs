@@ -50,6 +50,7 @@ public partial class Excavators
     // world's standing excavator of the same key, which is then no longer in the group.
     private void Restore()
     {
+        if (!Plugin.Enabled.Value) return;
         var standing = new Dictionary<string, Transform>();
         foreach (Transform child in _group) standing[Key(child)] = child;
         foreach (var entry in _saved)

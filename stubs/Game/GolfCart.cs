@@ -64,12 +64,16 @@ public class GolfCartController : MonoBehaviour
         _boostInput = driving && Sons.Input.VehicleInput.Boost;
     }
 
+    // A cart set down on the ground rests there until something moves it.
+    private void Awake() => _rigidbody?.Sleep();
+
     /// <summary>A push by hand: the same impulse on any cart, shared out over its mass.</summary>
     public void PushByHand(Vector3 direction) => _rigidbody.AddForce(direction.normalized * _pushImpulse, ForceMode.Impulse);
 
     private void FixedUpdate()
     {
         if (_rigidbody == null || _rigidbody.isKinematic) return;
+        if (_rigidbody.IsSleeping() && Mathf.Abs(_throttleInput) < 0.01f) return;
         float dt = Time.fixedDeltaTime;
         var t = transform;
         // The wheels' springs: each wheel's lowest point is held out of the ground by an impulse at it
@@ -86,7 +90,8 @@ public class GolfCartController : MonoBehaviour
                 if (depth <= 0f) continue;
                 grounded = true;
                 var arm = Vector3.Cross(bottom - body.worldCenterOfMass, Vector3.up);
-                float wanted = depth * 0.2f / dt - body.GetPointVelocity(bottom).y;
+                // the gravity of this step included, so a body at rest stays still
+                float wanted = depth * 0.2f / dt - Physics.gravity.y * dt - body.GetPointVelocity(bottom).y;
                 if (wanted > 0f) body.AddForceAtPosition(Vector3.up * (wanted / (1f / body.mass + arm.sqrMagnitude / body.Inertia)), bottom, ForceMode.Impulse);
             }
         if (!grounded) return;
@@ -109,6 +114,8 @@ public class GolfCartController : MonoBehaviour
         float yawRate = newSpeed / wheelbase * Mathf.Tan(_steerInput * 30f * Mathf.Deg2Rad);
         _rigidbody.angularVelocity = Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up) + Vector3.up * yawRate;
         foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = _steerInput * 30f;
+        // standing still on its wheels with nothing to move it, it sleeps, as bodies at rest do
+        if (Mathf.Abs(newSpeed) < 0.01f && Mathf.Abs(yawRate) < 0.01f && Mathf.Abs(v.y) < 0.05f && Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up).magnitude < 0.01f) _rigidbody.Sleep();
         // its own sounds: the motor while driven, the wheels and bumps while rolling, the beeps backwards
         bool driven = _seatedPlayers[_driverSlot] != null;
         _engineEmitter?.Play(driven);

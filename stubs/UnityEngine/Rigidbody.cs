@@ -4,11 +4,13 @@ namespace UnityEngine;
 
 public sealed class Rigidbody : Component
 {
-    private Vector3 _force, _torque;
+    private Vector3 _force, _torque, _velocity, _spin;
+    private bool _asleep;
 
     public float mass { get; set; } = 1f;
-    public Vector3 velocity { get; set; }
-    public Vector3 angularVelocity { get; set; }
+    // A change of velocity wakes a sleeping body.
+    public Vector3 velocity { get => _velocity; set { _asleep &= value == _velocity; _velocity = value; } }
+    public Vector3 angularVelocity { get => _spin; set { _asleep &= value == _spin; _spin = value; } }
     public Vector3 centerOfMass { get; set; }
     public bool isKinematic { get; set; }
     public bool useGravity { get; set; } = true;
@@ -18,8 +20,18 @@ public sealed class Rigidbody : Component
     public Vector3 position { get => transform.position; set => transform.position = value; }
     public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
+    /// <summary>Stops the body until something moves it again.</summary>
+    public void Sleep()
+    {
+        _velocity = _spin = Vector3.zero;
+        _asleep = true;
+    }
+
+    public bool IsSleeping() => _asleep;
+
     public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
     {
+        _asleep &= force == Vector3.zero;
         if (mode == ForceMode.Impulse) velocity += force / mass;
         else if (mode == ForceMode.VelocityChange) velocity += force;
         else if (mode == ForceMode.Acceleration) _force += force * mass;
@@ -45,7 +57,7 @@ public sealed class Rigidbody : Component
     /// <summary>One physics step: gathered forces and gravity change the velocity, the velocity moves the body.</summary>
     internal void Step(float dt)
     {
-        if (isKinematic) { _force = _torque = Vector3.zero; return; }
+        if (isKinematic || _asleep) { _force = _torque = Vector3.zero; return; }
         velocity += ((useGravity ? Physics.gravity * mass : Vector3.zero) + _force) / mass * dt;
         velocity *= 1f / (1f + drag * dt);
         angularVelocity += _torque / Inertia * dt;

@@ -64,19 +64,15 @@ public partial class Excavators
         var mouse = new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"));
         var driven = Driven();
         // An excavator the game unloaded goes silent and out of the list.
-        _made.RemoveAll(d => d.Cart == null && Gone(d));
+        foreach (var d in _made)
+            if (d.Cart == null) d.Sounds.Stop();
+        _made.RemoveAll(d => d.Cart == null);
         Sync(driven);
         foreach (var d in _made)
         {
             try { Frame(d, d == driven, mouse, dt); }
             catch (Exception e) { ModLog.Once("frame " + e.Message, $"Excavator frame failed on '{d.Cart.name}': {e} (written once per different error)", BepInEx.Logging.LogLevel.Error); }
         }
-    }
-
-    private static bool Gone(Drivable d)
-    {
-        d.Sounds.Stop();
-        return true;
     }
 
     private static void Frame(Drivable d, bool drivenHere, Vector2 mouse, float dt)

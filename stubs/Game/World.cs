@@ -109,13 +109,6 @@ public static class World
         _seat = (-1, null);
     }
 
-    /// <summary>The vehicle the player sits in, and whether he drives it.</summary>
-    public static GolfCartController Seat(out bool driver)
-    {
-        driver = _seat.Cart != null && _seat.Slot == _seat.Cart.GetDriverSlotIndex();
-        return _seat.Cart;
-    }
-
     /// <summary>The vehicle controls, held from now on, as the game's input gives them.</summary>
     public static void Controls(float throttle, float steer, bool handBrake, bool boost)
     {
@@ -184,7 +177,7 @@ public static class World
     }
 
     /// <summary>The standing excavator: a model of named parts, each with its mesh, material and solid box.</summary>
-    public static GameObject ExcavatorModel()
+    private static GameObject ExcavatorModel()
     {
         var root = new GameObject("ExcavatorA") { layer = LayerMask.NameToLayer("Prop") };
         var made = new Dictionary<string, Transform> { [""] = root.transform };

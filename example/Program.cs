@@ -93,6 +93,10 @@ void State()
             + $" cab {Angle("ExcavatorAMainExcavatorMeshLOD0", e => Signed(e.y))} boom {Angle("ExcavatorABoomMeshLOD0", e => -Signed(e.x))}"
             + $" arm {Angle("ExcavatorAArmMeshLOD0", e => Signed(e.x))} bucket {Angle("ExcavatorABucketMeshLOD0", e => Signed(e.x))}"
             + $" seats: {(seats.Length > 0 ? seats : "empty")}");
+        // the damage zones switched on, by the face they are on, and the frame the right belt shows
+        var zones = t.GetComponentsInChildren<MeleeWeapon>().SelectMany(z => z.GetComponents<BoxCollider>()).Where(b => b.enabled).ToArray();
+        var belt = model?.GetComponentsInChildren<MeshFilter>().FirstOrDefault(f => f.name == "ExcavatorABottomAMeshLOD0")?.sharedMesh;
+        Console.WriteLine($"  damage zones on: front {zones.Count(b => b.center.z > 0)}, back {zones.Count(b => b.center.z < 0)}; right belt shows '{belt?.name}'");
     }
     var sounds = FMOD_StudioSystem.Playing.Select(p => p.Path.Split('/').Last()).Concat(UnityEngine.Object.FindObjectsOfType<FMODUnity.StudioEventEmitter>().Where(e => e.Playing).Select(e => e.EventPath.Split('/').Last()));
     Console.WriteLine($"playing: {string.Join(", ", sounds.GroupBy(n => n).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key))}");

@@ -97,7 +97,7 @@ public partial class Excavators
             float drag = body.mass * slide.magnitude;
             drag *= ArmPush.GripShare(drag, push, Plugin.Grip.Value);
             body.AddForceAtPosition(normal * push - slide.normalized * drag, point, ForceMode.Impulse);
-            pushing = push > 0f;
+            pushing = true;
         }
         if (d.Contact != null) d.Contact.Pushing = pushing;
         if (ModLog.Changed(cart.GetInstanceID(), "push", pushing ? 1 : 0))

@@ -46,6 +46,7 @@ while ((line = Console.ReadLine()) != null)
             case "walk": World.WalkTo(F(w[1]), F(w[2])); break;
             case "sit": Console.WriteLine(World.Sit() is int slot && slot >= 0 ? $"sitting in seat {slot}" : "no free seat within reach"); break;
             case "out": World.GetOut(); break;
+            case "push": Console.WriteLine(World.Push() ? "pushed the nearest excavator" : "no excavator within reach"); break;
             case "drive": World.Controls(F(w[1]), F(w[2]), w.Contains("brake"), w.Contains("boost")); break;
             case "mouse": World.Mouse(w[1] == "1", w[2] == "1", F(w[3]), F(w[4])); break;
             case "screen": Screen(w[1]); break;
@@ -54,7 +55,7 @@ while ((line = Console.ReadLine()) != null)
             case "lobby" when w[1] == "join": Sons.Multiplayer.Lobby.Join(); Console.WriteLine("in a multiplayer lobby with player 2"); break;
             case "lobby" when w[1] == "send": Sons.Multiplayer.Lobby.SendFrom(2, string.Join(' ', w.Skip(2))); break;
             case "set": Set(w[1], string.Join(' ', w.Skip(2))); break;
-            case "quit": World.Quit(); Console.WriteLine("in the menu"); break;
+            case "quit": World.Quit(); Engine.Frame(0.02f); Console.WriteLine("in the menu"); break;
             case "enter": World.Enter(saves); Console.WriteLine("game entered"); break;
             case "save": Sons.Save.SaveGame.Save(); Console.WriteLine($"game saved in {saves}"); break;
             case "exit": return;

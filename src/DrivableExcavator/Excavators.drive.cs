@@ -22,14 +22,17 @@ public partial class Excavators
             var cart = d.Cart;
             if (cart == null) continue;
             if (d == driven) Push(d, dt);
+            // Nobody pushes with the parts of an excavator not driven here.
+            else if (d.Contact != null) d.Contact.Pushing = false;
             var body = cart._rigidbody;
             var t = cart.transform;
             // Realistic at factor 0.35 gives 0.35 of the golf cart's 14 m/s: 4.9 m/s.
             cart._maxSpeed = d.MaxSpeed * (Plugin.Speed.Value == SpeedMode.Realistic ? Plugin.RealisticSpeedFactor.Value : 1f);
-            // The forward speed may grow by Acceleration × dt a step: at 2 m/s² and 50 steps a
-            // second, 0.04 m/s. Braking and stopping are not held.
+            // Driven, the forward speed may grow by Acceleration × dt a step: at 2 m/s² and 50 steps
+            // a second, 0.04 m/s. Braking and stopping are not held, nor a parked one's push by hand.
             float now = Vector3.Dot(body.velocity, t.forward);
-            d.Speed = Handling.HeldSpeed(d.Speed, now, Plugin.Acceleration.Value * dt);
+            bool driver = cart._seatedPlayers[cart.GetDriverSlotIndex()] != null;
+            d.Speed = driver ? Handling.HeldSpeed(d.Speed, now, Plugin.Acceleration.Value * dt) : now;
             body.velocity += t.forward * (d.Speed - now);
             // Full steer turns TurnSpeed degrees a second, on the spot too; the rate reaches it at
             // TurnAcceleration: 70 °/s² takes 0.5 s to reach 35 °/s. 0 turns at once.
@@ -96,8 +99,9 @@ public partial class Excavators
         d.ShownSpeed = SpeedAverage.Step(d.ShownSpeed, speed, dt, Plugin.SpeedSmoothing.Value);
         if (d.Screen != null && d.Seating != null && d.Screen.Due(occupied, distance <= Plugin.ScreenDistance.Value)) d.Screen.Draw(Picture(d));
 
-        // The sounds by the share of the top speed: 2.45 m/s of 4.9 is 0.5.
-        d.Sounds.Update(cart.transform, occupied, Mathf.Clamp01(Mathf.Abs(d.ShownSpeed) / Mathf.Max(cart._maxSpeed, 0.1f)), moved, dt);
+        // The sounds by the share of the top speed at this frame's speed, so that a machine at rest
+        // is silent: 2.45 m/s of 4.9 is 0.5.
+        d.Sounds.Update(cart.transform, occupied, Mathf.Clamp01(Mathf.Abs(speed) / Mathf.Max(cart._maxSpeed, 0.1f)), moved, dt);
         if (d.WasDriven && !driver && ModLog.Full) Plugin.Logger.LogInfo($"Excavator '{d.Model.name}' left by its driver, {d.Sounds.DriveReport()}");
         d.WasDriven = driver;
         // The golf cart's own motor, wheel and bump sounds only with CartSounds; its beeps stay.
@@ -108,8 +112,11 @@ public partial class Excavators
                 if (!emitter.enabled) emitter.Stop();
             }
 
+        // The turn of a tracked machine is written into the rotation, not the body's spin, so it is
+        // added here: 35 °/s on the spot runs the belts 0.61 m/s each way at 1 m out.
+        var spin = body.angularVelocity + cart.transform.up * (d.TurnRate * Mathf.Deg2Rad);
         if (distance <= Plugin.TrackDistance.Value)
-            foreach (var belt in d.Belts) belt.Run(body.velocity, body.angularVelocity, cart.transform, dt);
+            foreach (var belt in d.Belts) belt.Run(body.velocity, spin, cart.transform, dt);
         Scare(d);
     }
 
@@ -135,15 +142,21 @@ public partial class Excavators
     // Mouse work: the held button and the mouse's movement, in the MouseMode chosen.
     private static void Mouse(Drivable d, Vector2 mouse, float dt)
     {
-        bool left = Input.GetMouseButton(0), right = Input.GetMouseButton(1);
+        var stick = d.Stick;
+        // In both modes nothing moves before MouseLockDistance, then only along the locked axis.
+        stick.Update(Input.GetMouseButton(0), Input.GetMouseButton(1), mouse.x, mouse.y, Plugin.MouseLockDistance.Value, Plugin.MouseFullSpeedDistance.Value);
+        // HoldSpeed: 125 mouse units up after the press, of a full 250, moves at half speed
+        // until the button is let go.
         if (Plugin.Mouse.Value == MouseMode.HoldSpeed)
+            d.Pose = WorkInput.Stick(d.Pose, stick.Button, stick.Axis, stick.Deflection, dt, Plugin.Yaw, Plugin.Boom, Plugin.Arm, Plugin.Bucket);
+        else
         {
-            // HoldSpeed: 125 mouse units up after the press, of a full 250, moves at half speed
-            // until the button is let go.
-            d.Stick.Update(left, right, mouse.x, mouse.y, Plugin.MouseLockDistance.Value, Plugin.MouseFullSpeedDistance.Value);
-            d.Pose = WorkInput.Stick(d.Pose, d.Stick.Button, d.Stick.Axis, d.Stick.Deflection, dt, Plugin.Yaw, Plugin.Boom, Plugin.Arm, Plugin.Bucket);
+            // FollowMouse: this frame's movement along the locked axis, 20 units sideways at 0.05
+            // degrees a unit, turns the cab 1 degree.
+            bool sideways = stick.Axis == MouseAxis.Sideways;
+            d.Pose = WorkInput.Mouse(d.Pose, stick.Button == 1, stick.Button == 2, sideways ? stick.FrameAlong : 0f, sideways ? 0f : stick.FrameAlong,
+                Plugin.MouseSpeed.Value, dt, Plugin.Yaw, Plugin.Boom, Plugin.Arm, Plugin.Bucket);
         }
-        else d.Pose = WorkInput.Mouse(d.Pose, left, right, mouse.x, mouse.y, Plugin.MouseSpeed.Value, dt, Plugin.Yaw, Plugin.Boom, Plugin.Arm, Plugin.Bucket);
     }
 
     // What collides and damages: the collision set of CollisionPlan, and the damage zones on the face

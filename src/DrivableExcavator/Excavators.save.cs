@@ -77,7 +77,9 @@ public partial class Excavators
         var self = _instance;
         var folder = Sons.Save.SaveGame.Folder;
         if (self == null || folder == null) return;
-        var entries = new List<Entry>();
+        // The saved excavators that this game has not made drivable yet are kept as they were read,
+        // so a save before the search, or with Enabled off, loses none.
+        var entries = (self._saved ?? Read()).FindAll(e => !self._made.Exists(d => d.Key == e.Key));
         foreach (var d in self._made)
         {
             if (d.Cart == null) continue;

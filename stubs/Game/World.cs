@@ -1,8 +1,9 @@
 // Stand-in for the game's world and its player, not the game's code: what entering a game loads
 // (terrain, the group of excavators with two standing excavators, trees, a building piece, a
 // breakable crate, a rock, a loose log, the local player, the item database, the golf cart prefab)
-// and what the player does (walk, sit, drive, get out). The example and the tests both use it.
+// and what the player does (walk, sit, drive, get out, push by hand). The example and the tests both use it.
 using System.Collections.Generic;
+using System.Linq;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Sons.Gameplay;
 using TheForest.Utils;
@@ -103,6 +104,16 @@ public static class World
         return best._slot;
     }
 
+    /// <summary>Pushes the nearest vehicle within reach of its centre by hand, away from the player, as the game's push prompt does; false when none is near.</summary>
+    public static bool Push(float reach = 4f)
+    {
+        var at = LocalPlayer.Transform.position;
+        var cart = Object.FindObjectsOfType<GolfCartController>().OrderBy(c => Vector3.Distance(c.transform.position, at)).FirstOrDefault();
+        if (cart == null || Vector3.Distance(cart.transform.position, at) > reach) return false;
+        cart.PushByHand(Vector3.ProjectOnPlane(cart.transform.position - at, Vector3.up));
+        return true;
+    }
+
     public static void GetOut()
     {
         if (_seat.Cart != null) _seat.Cart.GetOut(_seat.Slot, LocalPlayer.Transform);
@@ -159,7 +170,7 @@ public static class World
     // max. The same boxes are the convex pieces of the mod's data/hulls.bin.
     private static readonly (string Name, string Parent, Vector3 At, Vector3 Turn, Vector3 Min, Vector3 Max)[] Parts =
     {
-        ("ExcavatorABottomAMeshLOD0", "", new Vector3(1.1f, 0f, 0f), new Vector3(0f, -90f, 0f), new Vector3(-1.82f, -0.02f, -0.3f), new Vector3(1.98f, 0.91f, 0.3f)),
+        ("ExcavatorABottomAMeshLOD0", "", new Vector3(1.1f, 0f, 0f), new Vector3(0f, 90f, 0f), new Vector3(-1.82f, -0.02f, -0.3f), new Vector3(1.98f, 0.91f, 0.3f)),
         ("ExcavatorABottomAMeshMirrorLOD0", "", new Vector3(-1.1f, 0f, 0f), new Vector3(0f, -90f, 0f), new Vector3(-1.82f, -0.02f, -0.3f), new Vector3(1.98f, 0.91f, 0.3f)),
         ("ExcavatorAMainExcavatorMeshLOD0", "", new Vector3(0f, 0.95f, 0f), Vector3.zero, new Vector3(-1.3f, 0f, -1.9f), new Vector3(1.3f, 1f, 1.4f)),
         ("ExcavatorAIndoorMeshLOD0", "", new Vector3(-0.75f, 1.95f, 0.4f), Vector3.zero, new Vector3(-0.5f, 0f, -0.8f), new Vector3(0.5f, 1.6f, 0.8f)),

@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using Sons.Multiplayer;
+using Sons.StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace DrivableExcavator.Tests;
+
+// How the manager joins the first commit's parts: what each part is handed while the game runs.
+public class JoinsTests
+{
+    [Fact]
+    public void EngineAndTracksLoopsStopOnceTheLeftMachineStands()
+    {
+        Host.Driving();
+        World.Controls(1f, 0f, false, false);
+        Engine.Run(2f);
+        World.Controls(0f, 0f, true, false);
+        Engine.Run(2f);
+        World.GetOut();
+        World.Controls(0f, 0f, false, false);
+        Engine.Run(60f);
+        Assert.DoesNotContain(FMOD_StudioSystem.Playing, s => s.Path == Plugin.EngineSound.Value || s.Path == Plugin.TrackSound.Value);
+    }
+
+    [Fact]
+    public void FollowMouseMovesNothingBeforeTheLockThenOneAxisOnly()
+    {
+        var d = Host.Driving("[Controls]\nMouseMode = FollowMouse\n");
+        World.Mouse(true, false, 3f, 2f);
+        Engine.Run(0.2f);
+        Assert.Equal(default(Logic.Joints), d.Pose);
+        // 23 sideways and 17 up lock sideways: the cab turns, the boom stays.
+        World.Mouse(true, false, 20f, 15f);
+        Engine.Run(0.2f);
+        World.Mouse(true, false, 10f, 30f);
+        Engine.Run(0.2f);
+        Assert.Equal(1f, d.Pose.Yaw, 3);
+        Assert.Equal(0f, d.Pose.Boom);
+    }
+
+    [Fact]
+    public void TurningOnTheSpotRunsTheBeltsOppositeWays()
+    {
+        var d = Host.Driving();
+        var belts = d.Model.GetComponentsInChildren<MeshFilter>().Where(f => f.name.StartsWith("ExcavatorABottom")).ToArray();
+        World.Controls(0f, 1f, false, false);
+        Engine.Run(0.7f);
+        // Turning right, the right belt runs back and the left one forward; the left belt is the
+        // right one mirrored, so both show the same frame, moved off the first.
+        var frames = belts.Select(b => b.sharedMesh.name[^1..]).ToArray();
+        Assert.Equal(2, frames.Length);
+        Assert.Equal(frames[0], frames[1]);
+        Assert.NotEqual("0", frames[0]);
+    }
+
+    [Fact]
+    public void ALeftExcavatorPressingTheGroundNoLongerCountsAsMoving()
+    {
+        var d = Host.Driving();
+        World.Controls(-1f, 0f, true, false);
+        Engine.Run(1.5f);
+        // The machine rocks on the pressing boom: out at a step where it pushes.
+        for (int i = 0; i < 100 && !d.Contact.Pushing; i++) Engine.Frame(0.02f);
+        Assert.True(d.Contact.Pushing);
+        World.GetOut();
+        World.Controls(0f, 0f, false, false);
+        Engine.Run(1f);
+        Assert.False(d.Contact.Moving);
+        Assert.All(d.Contact.Triggers, t => Assert.False(t.activeSelf));
+    }
+
+    [Fact]
+    public void ASaveBeforeTheSearchKeepsTheSavedExcavators()
+    {
+        var d = Host.Driving();
+        World.Controls(1f, 0f, false, false);
+        Engine.Run(2f);
+        var at = d.Cart.transform.position;
+        Sons.Save.SaveGame.Save();
+        var save = Sons.Save.SaveGame.Folder;
+        World.Quit();
+        Engine.Run(0.1f);
+        World.Enter(save);
+        Engine.Run(1f);
+        Sons.Save.SaveGame.Save();
+        World.Quit();
+        Engine.Run(0.1f);
+        World.Enter(save);
+        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        Assert.True(Vector3.Distance(at, Excavators.Made[0].Cart.transform.position) < 0.05f);
+    }
+
+    [Fact]
+    public void APushByHandMovesAParkedExcavatorAtHandPushSpeed()
+    {
+        Host.Found("[Physics]\nHandPush = 2\n");
+        var d = Excavators.Made[0];
+        World.WalkTo(10f, 16.5f);
+        Assert.True(World.Push());
+        Engine.Frame(0.02f);
+        // 0.30 m/s forward, less one step of the cart's rolling brake.
+        Assert.InRange(d.Cart._rigidbody.velocity.z, 0.25f, 0.3f);
+    }
+
+    [Fact]
+    public void ALobbyMessageWithAnglesThatAreNotNumbersIsSkipped()
+    {
+        Host.Found();
+        Lobby.Join();
+        var d = Excavators.Made[1];
+        Lobby.SendFrom(2, $"DrivableExcavator {d.NetId} a b c d");
+        Lobby.SendFrom(2, $"DrivableExcavator {d.NetId} 0 5 0 0");
+        Engine.Run(1f);
+        Assert.Empty(Engine.Errors);
+        Assert.Equal(5f, d.Pose.Boom, 3);
+    }
+}

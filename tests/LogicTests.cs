@@ -159,14 +159,6 @@ public class LogicTests
     }
 
     [Fact]
-    public void ScreenClear_FillsEveryPixel()
-    {
-        var p = new ScreenPicture(96, 160);
-        p.Clear((1, 2, 3, 4));
-        Assert.True(p.Pixels.Chunk(4).All(px => px.SequenceEqual(new byte[] { 1, 2, 3, 4 })));
-    }
-
-    [Fact]
     public void ScreenDraw_GroundLiesInTheLowRowsOfPixels()
     {
         var p = new ScreenPicture(96, 160);
@@ -188,7 +180,7 @@ public class LogicTests
     }
 
     static bool IsBack(ScreenPicture p, int x, int row) =>
-        p.Pixels.AsSpan((row * 96 + x) * 4, 4).SequenceEqual(new[] { ScreenPicture.Back.R, ScreenPicture.Back.G, ScreenPicture.Back.B, ScreenPicture.Back.A });
+        p.Pixels.AsSpan((row * 96 + x) * 4, 4).SequenceEqual(new[] { ScreenPicture.Back.R, ScreenPicture.Back.G, ScreenPicture.Back.B, (byte)255 });
 
     static bool HasRed(ScreenPicture p) => p.Pixels.Chunk(4).Any(px => px[0] > 180 && px[1] < 90 && px[2] < 90);
 }

@@ -44,7 +44,7 @@ public partial class Excavators : MonoBehaviour
         internal ModelRig Rig;
         internal GameObject Fear;
         // The model's own solid colliders, which the shape replaces while it is driven here.
-        internal Collider[] Boxes;
+        internal readonly List<Collider> Boxes = new();
         internal CabScreen Screen;
         internal List<ArmNear> Near;
         // The deepest press of boom, arm and bucket at the last physics step.
@@ -112,8 +112,8 @@ public partial class Excavators : MonoBehaviour
         // later ones come through Loaded. A copy of the children, as making one drivable takes it
         // out of the group.
         var loaded = new List<GameObject>();
-        foreach (Transform child in _group)
-            if (child.gameObject.activeInHierarchy) loaded.Add(child.gameObject);
+        for (int i = 0; i < _group.childCount; i++)
+            if (_group.GetChild(i).gameObject.activeInHierarchy) loaded.Add(_group.GetChild(i).gameObject);
         ModLog.Trace($"Excavator search: {_group.childCount} excavators found, {loaded.Count} loaded near the player");
         foreach (var model in loaded) Loaded(model);
     }
@@ -143,7 +143,7 @@ public partial class Excavators : MonoBehaviour
             return;
         }
         try { self.MakeDrivable(model.transform); }
-        catch (Exception e) { Plugin.Logger.LogError($"Excavator '{model.name}' not made drivable: {e}"); }
+        catch (Exception e) { Plugin.Logger.LogError($"Excavator '{model.name}' not made drivable: {e.Message}"); }
     }
 
     // A hidden golf cart is put under the model and carries it; the model gets its collision
@@ -153,7 +153,7 @@ public partial class Excavators : MonoBehaviour
         if (_cartPrefab == null) _cartPrefab = CartPrefab();
         if (_cartPrefab == null)
         {
-            Plugin.Logger.LogError("Excavator: the game's golf cart was not found, the excavators stay scenery");
+            ModLog.Once("cart prefab", "Excavator: the game's golf cart was not found, the excavators stay scenery", BepInEx.Logging.LogLevel.Error);
             return null;
         }
         string key = Key(model);
@@ -171,7 +171,8 @@ public partial class Excavators : MonoBehaviour
         model.localRotation = Quaternion.Euler(0f, Plugin.ModelYaw.Value, 0f);
 
         var d = new Drivable { Cart = cart, Model = model, Key = key, NetId = NetId(key) };
-        d.Boxes = Array.FindAll(model.GetComponentsInChildren<Collider>(true), c => !c.isTrigger && c.enabled);
+        foreach (var c in model.GetComponentsInChildren<Collider>(true))
+            if (!c.isTrigger && c.enabled) d.Boxes.Add(c);
         d.Shapes = Plugin.ModelCollides.Value ? Fittings.Shapes(model) : new List<Fittings.Shape>();
         d.Contact = Fittings.Fit(cart, model, d.Shapes, out d.Seating, d.Zones);
         d.Rig = new ModelRig(model);
@@ -230,7 +231,6 @@ public partial class Excavators : MonoBehaviour
         for (int i = 0; i < wheels.Length; i++)
         {
             var (center, spring) = d.Wheels[i];
-            if (wheels[i] == null) continue;
             // The springs carry the weight and hold back rocking as much as on the golf cart:
             // stiffness with the weight, damping also times SuspensionDamping.
             spring.spring *= factor;
@@ -250,11 +250,7 @@ public partial class Excavators : MonoBehaviour
     /// <summary>Places the passengers of every drivable excavator again, after a [Seat] Passenger setting changed.</summary>
     internal static void PlacePassengers()
     {
-        foreach (var d in Made)
-        {
-            Fittings.PlacePassengers(d.Seating);
-            ModLog.Trace($"Excavator seats moved on '{d.Model.name}': {Plugin.Passenger1.Value}, {Plugin.Passenger2.Value}, {Plugin.Passenger3.Value}");
-        }
+        foreach (var d in Made) Fittings.PlacePassengers(d.Seating);
     }
 
     /// <summary>Tunes the physics of every drivable excavator again, after [Physics] HandPush changed.</summary>

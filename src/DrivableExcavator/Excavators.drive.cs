@@ -45,7 +45,7 @@ public partial class Excavators
     // Mouse work holds the game's mouse look still while a button is held, before the look turns.
     private void Look()
     {
-        var look = LocalPlayer.Transform != null ? LocalPlayer.Transform.GetComponentInChildren<Sons.Input.MouseLook>(true) : null;
+        var look = LocalPlayer.Transform.GetComponentInChildren<Sons.Input.MouseLook>(true);
         if (look == null) return;
         bool held = Input.GetMouseButton(0) || Input.GetMouseButton(1);
         look.enabled = !(held && Plugin.MouseWork.Value && Plugin.LockCamera.Value && Driven() != null);
@@ -74,7 +74,7 @@ public partial class Excavators
         foreach (var d in _made)
         {
             try { Frame(d, d == driven, mouse, dt); }
-            catch (Exception e) { ModLog.Once("frame " + e.Message, $"Excavator frame failed on '{d.Cart.name}': {e} (written once per different error)", BepInEx.Logging.LogLevel.Error); }
+            catch (Exception e) { ModLog.Once("frame " + e.Message, $"Excavator frame failed on '{d.Cart.name}': {e.Message} (written once per different error)", BepInEx.Logging.LogLevel.Error); }
         }
     }
 
@@ -84,10 +84,10 @@ public partial class Excavators
         var body = cart._rigidbody;
         var seated = cart._seatedPlayers;
         bool driver = seated[cart.GetDriverSlotIndex()] != null;
-        bool occupied = Array.Exists(seated, who => who != null);
+        bool occupied = false;
+        for (int i = 0; i < seated.Length; i++) occupied |= seated[i] != null;
         float speed = Vector3.Dot(body.velocity, cart.transform.forward);
-        var player = LocalPlayer.Transform;
-        float distance = player != null ? Vector3.Distance(player.position, cart.transform.position) : float.MaxValue;
+        float distance = Vector3.Distance(LocalPlayer.Transform.position, cart.transform.position);
 
         var before = d.Pose;
         if (drivenHere) Work(d, speed, mouse, dt);
@@ -97,12 +97,12 @@ public partial class Excavators
 
         // The screen shows the speed averaged over SpeedSmoothing, so it reads steady.
         d.ShownSpeed = SpeedAverage.Step(d.ShownSpeed, speed, dt, Plugin.SpeedSmoothing.Value);
-        if (d.Screen != null && d.Seating != null && d.Screen.Due(occupied, distance <= Plugin.ScreenDistance.Value)) d.Screen.Draw(Picture(d));
+        if (d.Screen != null && d.Screen.Due(occupied, distance <= Plugin.ScreenDistance.Value)) d.Screen.Draw(Picture(d));
 
         // The sounds by the share of the top speed at this frame's speed, so that a machine at rest
         // is silent: 2.45 m/s of 4.9 is 0.5.
         d.Sounds.Update(cart.transform, occupied, Mathf.Clamp01(Mathf.Abs(speed) / Mathf.Max(cart._maxSpeed, 0.1f)), moved, dt);
-        if (d.WasDriven && !driver && ModLog.Full) Plugin.Logger.LogInfo($"Excavator '{d.Model.name}' left by its driver, {d.Sounds.DriveReport()}");
+        if (d.WasDriven && !driver) ModLog.Trace($"Excavator '{d.Model.name}' left by its driver, {d.Sounds.DriveReport()}");
         d.WasDriven = driver;
         // The golf cart's own motor, wheel and bump sounds only with CartSounds; its beeps stay.
         foreach (var emitter in new[] { cart._engineEmitter, cart._wheelEmitter, cart._bumpEmitter })
@@ -186,8 +186,8 @@ public partial class Excavators
         {
             var tracks = d.Rig.Tracks;
             int moving = d.Shapes.FindAll(s => tracks == null || !s.Transform.IsChildOf(tracks)).Count;
-            int movingBoxes = Array.FindAll(d.Boxes, b => tracks == null || !b.transform.IsChildOf(tracks)).Length;
-            var (scans, states, poses) = CollisionPlan.Cost(set, d.Shapes.Count, moving, d.Boxes.Length, movingBoxes, d.Near.Count, contact?.Triggers.Count ?? 0);
+            int movingBoxes = d.Boxes.FindAll(b => tracks == null || !b.transform.IsChildOf(tracks)).Count;
+            var (scans, states, poses) = CollisionPlan.Cost(set, d.Shapes.Count, moving, d.Boxes.Count, movingBoxes, d.Near.Count, contact?.Triggers.Count ?? 0);
             ModLog.Trace($"Excavator collision set on '{d.Model.name}': shape {set.Shape}, contacts {set.Contacts}, pose writes {set.PoseWrites}; cost {scans} filter passes, {states} trigger states, {poses} pose writes");
         }
         // Moving forward at 1 m/s or more with a driver: only the front zones are on.
@@ -238,11 +238,11 @@ public partial class Excavators
             return;
         }
         var stimulus = d.Fear.GetComponent<Sons.Ai.Vail.StimuliTypes.ScaryObject>();
-        if (d.Fear.activeSelf && (stimulus == null || stimulus.enabled)) { d.FearOff = -1f; return; }
+        if (d.Fear.activeSelf && stimulus.enabled) { d.FearOff = -1f; return; }
         if (d.FearOff < 0f) d.FearOff = Time.time;
         if (Time.time - d.FearOff < Plugin.ScareRetrySeconds.Value) return;
         d.Fear.SetActive(true);
-        if (stimulus != null) stimulus.enabled = true;
+        stimulus.enabled = true;
         d.FearOff = -1f;
         ModLog.Trace($"Excavator fear on '{d.Model.name}' switched on again after {Plugin.ScareRetrySeconds.Value:0.#} s");
     }

@@ -74,7 +74,7 @@ public partial class Excavators
     private static bool Solid(Collider c, Transform cart) =>
         c != null && c.enabled && !c.isTrigger && !TrackContact.IsGround(c) && !c.transform.IsChildOf(cart)
         && (c.attachedRigidbody == null || c.attachedRigidbody.isKinematic) && !TrackContact.Loose(c)
-        && c.GetComponentInParent<Sons.Gameplay.BreakableObject>() == null;
+        && TrackContact.Breakable(c) == null;
 
     // One physics step of the push on the excavator driven here: along the normal enough to undo
     // the press in PushSeconds, at most ArmForce; sideways as far as the grip holds.

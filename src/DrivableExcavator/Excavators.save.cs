@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using BelneTro.SotfCommon;
@@ -21,7 +22,7 @@ public partial class Excavators
 
     // The key of a standing excavator: its model's name and where it stands in the world, e.g.
     // "ExcavatorA 10.0 20.0"; the same on every machine and in every game.
-    private static string Key(Transform model) => FormattableString.Invariant($"{model.name} {model.position.x:0.0} {model.position.z:0.0}");
+    private static string Key(Transform model) => string.Format(CultureInfo.InvariantCulture, "{0} {1:0.0} {2:0.0}", model.name, model.position.x, model.position.z);
 
     // The network id of a key, the same on every machine: FNV-1a over its characters.
     private static ulong NetId(string key)
@@ -39,7 +40,7 @@ public partial class Excavators
         var file = folder != null ? Path.Combine(folder, SaveFile) : null;
         if (file == null || !File.Exists(file)) return new List<Entry>();
         try { return JsonSerializer.Deserialize<List<Entry>>(File.ReadAllText(file), Json) ?? new List<Entry>(); }
-        catch (Exception e) when (e is JsonException or IOException or UnauthorizedAccessException)
+        catch (Exception e)
         {
             ModLog.Once("save " + file, $"Excavator save '{file}' could not be read ({e.Message}): the world's excavators are used as they stand", BepInEx.Logging.LogLevel.Warning);
             return new List<Entry>();
@@ -52,7 +53,7 @@ public partial class Excavators
     {
         if (!Plugin.Enabled.Value) return;
         var standing = new Dictionary<string, Transform>();
-        foreach (Transform child in _group) standing[Key(child)] = child;
+        for (int i = 0; i < _group.childCount; i++) standing[Key(_group.GetChild(i))] = _group.GetChild(i);
         foreach (var entry in _saved)
         {
             if (!standing.TryGetValue(entry.Key, out var model))
@@ -66,7 +67,6 @@ public partial class Excavators
             d.Cart.transform.position = new Vector3(entry.X, entry.Y, entry.Z);
             d.Cart.transform.rotation = new Quaternion(entry.RotX, entry.RotY, entry.RotZ, entry.RotW);
             d.Pose = entry.Joints;
-            d.Posed = true;
         }
         ModLog.Trace($"Excavator save read: {_saved.Count} excavators restored");
     }
@@ -92,7 +92,7 @@ public partial class Excavators
             File.WriteAllText(Path.Combine(folder, SaveFile), JsonSerializer.Serialize(entries, Json));
             ModLog.Trace($"Excavator save written: {entries.Count} excavators in {folder}");
         }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        catch (Exception e)
         {
             Plugin.Logger.LogError($"Excavator save not written in '{folder}': {e.Message}");
         }

@@ -34,13 +34,12 @@ public partial class Excavators
         {
             _nextSend = Time.time + 1f / Plugin.SyncPerSecond.Value;
             var p = driven.Pose;
-            Lobby.Send(string.Join(' ', Message, driven.NetId, Invariant(p.Yaw), Invariant(p.Boom), Invariant(p.Arm), Invariant(p.Bucket)));
+            Lobby.Send(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5}", Message, driven.NetId, p.Yaw, p.Boom, p.Arm, p.Bucket));
         }
-        if (ModLog.Changed(0, "angles sent", sending ? 1 : 0))
+        // Said from the first send on: when it starts, and when it stops.
+        if (_nextSend > 0f && ModLog.Changed(0, "angles sent", sending ? 1 : 0))
             ModLog.Trace(sending ? $"Excavator angles sent for '{driven.Key}' {Plugin.SyncPerSecond.Value:0.#} times a second" : "Excavator angles sent: none now");
     }
-
-    private static string Invariant(float f) => f.ToString("R", CultureInfo.InvariantCulture);
 
     // Each joint moves toward the received angle at its own speed, the yaw the short way round: at
     // 25 °/s and 50 frames a second, 0.5 degrees a frame.

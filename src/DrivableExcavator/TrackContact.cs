@@ -397,7 +397,7 @@ namespace DrivableExcavator
 
         // A BreakableObject on the collider or its parents, on one of its children, or on a sibling
         // whose enabled collider contains the collider's center.
-        private static Sons.Gameplay.BreakableObject Breakable(Collider other)
+        internal static Sons.Gameplay.BreakableObject Breakable(Collider other)
         {
             var b = other.GetComponentInParent<Sons.Gameplay.BreakableObject>();
             if (b != null) return b;

@@ -1,7 +1,7 @@
 // Stand-in for the game's FMOD_StudioSystem (Sons of the Forest, global namespace), not the real
 // class: the game's hold on FMOD Studio, through which the mod looks up the events the game has
 // loaded. A host makes it with Create and fills its bank with AddEvent; each instance the mod makes
-// is recorded as a Sound (what plays, with its volume, pitch, parameters, position and distances).
+// is recorded as a Sound (what plays, with its volume, position and distances).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,7 +86,6 @@ public class FMOD_StudioSystem
         internal Sound(Event e)
         {
             Event = e;
-            foreach (var p in e.Parameters) Parameters[p.name] = p.defaultvalue;
             Live.Add(this);
         }
 
@@ -94,10 +93,7 @@ public class FMOD_StudioSystem
         /// <summary>STOPPED when made, PLAYING after start, STOPPED after stop (also a fade-out stop).</summary>
         public PLAYBACK_STATE State { get; internal set; } = PLAYBACK_STATE.STOPPED;
         public float Volume { get; internal set; } = 1f;
-        public float Pitch { get; internal set; } = 1f;
         public ATTRIBUTES_3D Attributes { get; internal set; }
-        /// <summary>Each parameter's value by name: its default until setParameterByID.</summary>
-        public Dictionary<string, float> Parameters { get; } = new();
         /// <summary>The properties set with setProperty (the distances).</summary>
         public Dictionary<EVENT_PROPERTY, float> Properties { get; } = new();
         /// <summary>True after release: its EventInstance is invalid.</summary>

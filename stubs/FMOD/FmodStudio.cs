@@ -100,14 +100,10 @@ public struct EventInstance
 
     public RESULT setVolume(float volume) => Do(s => s.Volume = volume);
 
-    public RESULT setPitch(float pitch) => Do(s => s.Pitch = pitch);
+    /// <summary>The stand-in plays nothing, so pitch and parameters change no sound and are not kept.</summary>
+    public RESULT setPitch(float pitch) => Do(_ => { });
 
-    /// <summary>Sets a parameter, clamped to its limits.</summary>
-    public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false) => Do(s =>
-    {
-        var p = s.Event.Parameters[id.data2];
-        s.Parameters[p.name] = Math.Clamp(value, p.minimum, p.maximum);
-    });
+    public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false) => Do(_ => { });
 
     public RESULT getPlaybackState(out PLAYBACK_STATE state)
     {

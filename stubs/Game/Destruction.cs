@@ -18,13 +18,11 @@ namespace Sons.Gameplay.TreeCutting
     public class TreeSwapper : MonoBehaviour
     {
         public bool Felled;
-        public Vector3 FellDirection;
 
         public void InstantCutForceFall(Vector3 direction)
         {
             if (Felled) return;
             Felled = true;
-            FellDirection = direction;
             // The standing tree goes; a trunk lies where it stood, along the direction it fell.
             var trunk = new GameObject(name + " trunk");
             trunk.transform.position = transform.position + Vector3.up * 0.3f + direction.normalized * 4f;
@@ -47,11 +45,9 @@ namespace Sons.Crafting.Structures
     public class ScrewStructureDestruction : MonoBehaviour
     {
         public float Health = 2500f;
-        public int Hits;
 
         public void ProcessImpact(float damage, ImpactType type, Vector3 point, float radius)
         {
-            Hits++;
             Health -= damage;
             if (Health <= 0f) Object.Destroy(gameObject);
         }

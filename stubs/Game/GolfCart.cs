@@ -113,7 +113,6 @@ public class GolfCartController : MonoBehaviour
             ? Mathf.Max(0.5f, Mathf.Abs(_frontLeftWheelCollider.center.z - _rearLeftWheelCollider.center.z)) : 1.9f;
         float yawRate = newSpeed / wheelbase * Mathf.Tan(_steerInput * 30f * Mathf.Deg2Rad);
         _rigidbody.angularVelocity = Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up) + Vector3.up * yawRate;
-        foreach (var w in new[] { _frontLeftWheelCollider, _frontRightWheelCollider }) if (w != null) w.steerAngle = _steerInput * 30f;
         // standing still on its wheels with nothing to move it, it sleeps, as bodies at rest do
         if (Mathf.Abs(newSpeed) < 0.01f && Mathf.Abs(yawRate) < 0.01f && Mathf.Abs(v.y) < 0.05f && Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up).magnitude < 0.01f) _rigidbody.Sleep();
         // its own sounds: the motor while driven, the wheels and bumps while rolling, the beeps backwards

@@ -29,18 +29,7 @@ namespace Sons.Ai.Vail
 {
     public static class StimuliTypes
     {
-        /// <summary>Creatures within Radius of an active, enabled one back away from it.</summary>
-        public class ScaryObject : MonoBehaviour
-        {
-            public float Radius = 7f;
-
-            /// <summary>Whether a creature standing at a point keeps away from any switched-on fear.</summary>
-            public static bool Scares(Vector3 at)
-            {
-                foreach (var s in Object.FindObjectsOfType<ScaryObject>())
-                    if (s.isActiveAndEnabled && Vector3.Distance(s.transform.position, at) <= s.Radius) return true;
-                return false;
-            }
-        }
+        /// <summary>Creatures back away from an active, enabled one.</summary>
+        public class ScaryObject : MonoBehaviour { }
     }
 }

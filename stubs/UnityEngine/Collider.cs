@@ -29,13 +29,6 @@ public class Collider : Component
     internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.zero);
 
     public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
-
-    /// <summary>The point of the collider's own box nearest to p (its shape taken as that box).</summary>
-    public Vector3 ClosestPoint(Vector3 p)
-    {
-        var local = LocalBox;
-        return transform.TransformPoint(local.ClosestPoint(transform.InverseTransformPoint(p)));
-    }
 }
 
 public class BoxCollider : Collider
@@ -43,13 +36,6 @@ public class BoxCollider : Collider
     public Vector3 center { get; set; }
     public Vector3 size { get; set; } = Vector3.one;
     internal override Bounds LocalBox => new Bounds(center, size);
-}
-
-public class SphereCollider : Collider
-{
-    public Vector3 center { get; set; }
-    public float radius { get; set; } = 0.5f;
-    internal override Bounds LocalBox => new Bounds(center, Vector3.one * (2 * radius));
 }
 
 public class CapsuleCollider : Collider
@@ -83,9 +69,5 @@ public class WheelCollider : Collider
     public float radius { get; set; } = 0.5f;
     public float suspensionDistance { get; set; } = 0.3f;
     public JointSpring suspensionSpring { get; set; }
-    public float mass { get; set; } = 20f;
-    public float motorTorque { get; set; }
-    public float brakeTorque { get; set; }
-    public float steerAngle { get; set; }
     internal override Bounds LocalBox => new Bounds(center, new Vector3(0.2f, 2 * radius, 2 * radius));
 }

@@ -17,7 +17,6 @@ public class Component : Object
     public GameObject gameObject => _gameObject;
     public virtual Transform transform => _gameObject.transform;
     public override string name { get => _gameObject.name; set => _gameObject.name = value; }
-    public string tag => _gameObject.tag;
 
     public T GetComponent<T>() where T : class => _gameObject.GetComponent<T>();
     public T[] GetComponents<T>() where T : class => _gameObject.GetComponents<T>();

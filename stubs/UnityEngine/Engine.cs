@@ -27,7 +27,6 @@ public static class Engine
 
     public static void Frame(float dt)
     {
-        Time.frameCount++;
         Input.NextFrame();
         foreach (var b in Scripts())
             if (!b.Started) { b.Woken(); b.Started = true; Send(b, "Start"); }
@@ -36,7 +35,6 @@ public static class Engine
         {
             _fixedDebt -= Time.fixedDeltaTime;
             Time.deltaTime = Time.fixedDeltaTime;
-            Time.fixedTime += Time.fixedDeltaTime;
             Each("FixedUpdate");
             foreach (var body in All<Rigidbody>()) body.Step(Time.fixedDeltaTime);
             Triggers();
@@ -66,7 +64,7 @@ public static class Engine
         _touching.Clear();
         Physics.Ignored.Clear();
         Errors.Clear();
-        Time.time = Time.fixedTime = 0f;
+        Time.time = 0f;
         _fixedDebt = 0f;
     }
 

@@ -62,5 +62,4 @@ public static class LayerMask
     private static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Player", "Character", "CharacterTrigger", "Terrain", "Prop", "Vehicle" };
 
     public static int NameToLayer(string name) => System.Array.IndexOf(Names, name);
-    public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
 }

@@ -48,9 +48,6 @@ public sealed class Rigidbody : Component
 
     public Vector3 GetPointVelocity(Vector3 at) => velocity + Vector3.Cross(angularVelocity, at - worldCenterOfMass);
 
-    public void MovePosition(Vector3 p) => transform.position = p;
-    public void MoveRotation(Quaternion r) => transform.rotation = r;
-
     /// <summary>A body's resistance to turning, the same about every axis: its mass 4 m from the centre.</summary>
     public float Inertia => mass * 16f;
 

@@ -6,7 +6,4 @@ public static class Time
     public static float time { get; internal set; }
     public static float deltaTime { get; internal set; }
     public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float fixedTime { get; internal set; }
-    public static int frameCount { get; internal set; }
-    public static float timeScale { get; set; } = 1f;
 }

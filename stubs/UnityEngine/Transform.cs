@@ -82,13 +82,8 @@ public sealed class Transform : Component, IEnumerable
 
     public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
     public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
     public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-    public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
     public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
-
-    public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-    public void Translate(Vector3 by) => position += rotation * by;
 
     public Transform Find(string name)
     {

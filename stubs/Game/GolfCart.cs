@@ -76,24 +76,29 @@ public class GolfCartController : MonoBehaviour
         if (_rigidbody.IsSleeping() && Mathf.Abs(_throttleInput) < 0.01f) return;
         float dt = Time.fixedDeltaTime;
         var t = transform;
-        // The wheels' springs: each wheel's lowest point is held out of the ground by an impulse at it
-        // that stops its sinking and lifts it back out, so the body rests, rocks and tilts on them.
+        // The wheels' springs: each wheel's lowest point, pressed into the ground, is pushed up at it
+        // by its spring (spring times how deep) and its damper (damper times how fast it sinks, at
+        // most what stops it there), so the body rests, rocks and tilts on them. E.g. 100000 N/m
+        // pressed 0.025 m in pushes 2500 N; 4500 N s/m against 0.1 m/s sinking adds 450 N.
         var terrain = Terrain.activeTerrain;
         var body = _rigidbody;
         var wheels = new[] { _frontLeftWheelCollider, _frontRightWheelCollider, _rearLeftWheelCollider, _rearRightWheelCollider };
         bool grounded = false;
-        for (int pass = 0; pass < 4; pass++)
-            foreach (var w in wheels)
-            {
-                var bottom = w.transform.TransformPoint(w.center) - t.up * (w.radius + w.suspensionDistance);
-                float depth = (terrain != null ? terrain.SampleHeight(bottom) : 0f) - bottom.y;
-                if (depth <= 0f) continue;
-                grounded = true;
-                var arm = Vector3.Cross(bottom - body.worldCenterOfMass, Vector3.up);
-                // the gravity of this step included, so a body at rest stays still
-                float wanted = depth * 0.2f / dt - Physics.gravity.y * dt - body.GetPointVelocity(bottom).y;
-                if (wanted > 0f) body.AddForceAtPosition(Vector3.up * (wanted / (1f / body.mass + arm.sqrMagnitude / body.Inertia)), bottom, ForceMode.Impulse);
-            }
+        foreach (var w in wheels)
+        {
+            var bottom = w.transform.TransformPoint(w.center) - t.up * (w.radius + w.suspensionDistance);
+            float depth = (terrain != null ? terrain.SampleHeight(bottom) : 0f) - bottom.y;
+            if (depth <= 0f) continue;
+            grounded = true;
+            // the body's mass as felt at this point, less where a push there also turns it
+            var arm = Vector3.Cross(bottom - body.worldCenterOfMass, Vector3.up);
+            float felt = 1f / (1f / body.mass + arm.sqrMagnitude / body.Inertia);
+            float sinking = -body.GetPointVelocity(bottom).y;
+            var spring = w.suspensionSpring;
+            float damping = Mathf.Clamp(spring.damper * sinking * dt, -felt * Mathf.Abs(sinking), felt * Mathf.Abs(sinking));
+            float push = spring.spring * depth * dt + damping;
+            if (push > 0f) body.AddForceAtPosition(Vector3.up * push, bottom, ForceMode.Impulse);
+        }
         if (!grounded) return;
         var v = body.velocity;
         // The drive along the cart's forward: throttle pulls toward the top speed, the hand brake and

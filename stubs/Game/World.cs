@@ -229,7 +229,8 @@ public static class World
             w.center = new Vector3(x, 0.35f, z);
             w.radius = 0.3f;
             w.suspensionDistance = 0.05f;
-            w.suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
+            // 250 kg on each wheel presses its spring 9.81 × 250 / 100000 = 0.025 m: half its travel
+            w.suspensionSpring = new JointSpring { spring = 100000f, damper = 4500f };
             return w;
         }
         cart._frontLeftWheelCollider = Wheel("WheelFL", -0.65f, 0.95f);

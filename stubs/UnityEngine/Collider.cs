@@ -60,7 +60,7 @@ public class TerrainCollider : Collider
 
 public struct JointSpring
 {
-    public float spring, damper, targetPosition;
+    public float spring, damper;
 }
 
 public class WheelCollider : Collider

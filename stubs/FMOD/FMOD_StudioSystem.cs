@@ -64,7 +64,7 @@ public class FMOD_StudioSystem
         return d;
     }
 
-    /// <summary>Where the player's ears are, for the falloff of 3D sounds (see Sound.Audibility).</summary>
+    /// <summary>Where the player's ears are, for the falloff of 3D sounds (see Sound.Audibility): put each frame where the player's camera is by its StudioListener.</summary>
     public static VECTOR Listener;
 
     /// <summary>The instances playing now (started, not stopped, not released).</summary>

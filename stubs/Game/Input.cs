@@ -1,6 +1,7 @@
 // Stand-in for the game's input (the vehicle controls of the driver, the player's mouse look) and
-// FMODUnity's StudioEventEmitter, not the game's code: the host sets the controls; the mouse look
-// turns the player's view by the mouse's movement while it is enabled.
+// FMODUnity's StudioEventEmitter and StudioListener, not the game's code: the host sets the
+// controls; the mouse look turns the player's view by the mouse's movement while it is enabled; the
+// listener on the player's camera puts FMOD's listener where the camera is, each frame.
 using UnityEngine;
 
 namespace Sons.Input
@@ -33,5 +34,11 @@ namespace FMODUnity
 
         public void Play(bool on) => Playing = on && enabled;
         public void Stop() => Playing = false;
+    }
+
+    /// <summary>On the camera: the 3D sounds are heard from where it is (FMOD_StudioSystem.Listener).</summary>
+    public class StudioListener : MonoBehaviour
+    {
+        private void Update() => FMOD_StudioSystem.Listener = transform.To3DAttributes().position;
     }
 }

@@ -62,6 +62,11 @@ public static class World
         var player = new GameObject("LocalPlayer") { layer = LayerMask.NameToLayer("Player") };
         player.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
         player.AddComponent<Sons.Input.MouseLook>();
+        // the player's camera, at eye height, hears the 3D sounds
+        var camera = new GameObject("PlayerCamera");
+        camera.transform.SetParent(player.transform, false);
+        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+        camera.AddComponent<FMODUnity.StudioListener>();
         Controls(0f, 0f, false, false);
         Mouse(false, false, 0f, 0f);
         LocalPlayer.Transform = player.transform;

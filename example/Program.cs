@@ -52,6 +52,7 @@ while ((line = Console.ReadLine()) != null)
             case "fearoff": foreach (var fear in UnityEngine.Object.FindObjectsOfType<Sons.Ai.Vail.StimuliTypes.ScaryObject>()) if (fear.name == "DrivableExcavatorFear") fear.enabled = false; break;
             case "lobby" when w.Length == 1: foreach (var (from, text) in Sons.Multiplayer.Lobby.Carried) Console.WriteLine($"lobby carried from player {from}: {text}"); break;
             case "lobby" when w[1] == "join": Sons.Multiplayer.Lobby.Join(); Console.WriteLine("in a multiplayer lobby with player 2"); break;
+            case "lobby" when w[1] == "client": Sons.Multiplayer.Lobby.Join(host: false); Console.WriteLine("in player 2's multiplayer game, as a client"); break;
             case "lobby" when w[1] == "send": Sons.Multiplayer.Lobby.SendFrom(2, string.Join(' ', w.Skip(2))); break;
             case "set": Set(w[1], string.Join(' ', w.Skip(2))); break;
             case "quit": World.Quit(); Console.WriteLine("in the menu"); break;

@@ -1,7 +1,8 @@
 // Stand-in for the game's Steam lobby messaging, not the game's code or Steam's: outside a
 // multiplayer game there is no lobby and nothing is sent; in one, what a player sends reaches the
-// other players of the lobby. The host plays the other players: what they send reaches this one,
-// and Carried lists every message the lobby delivered.
+// other players of the lobby. Joining one starts the network game, this machine its server or a
+// client. The host plays the other players: what they send reaches this one, and Carried lists
+// every message the lobby delivered.
 using System.Collections.Generic;
 
 namespace Sons.Multiplayer;
@@ -15,11 +16,17 @@ public static class Lobby
     public static readonly List<(ulong From, string Text)> Carried = new();
     public static bool InLobby { get; private set; }
 
-    public static void Join() => InLobby = true;
+    /// <summary>Joins a multiplayer game: as its host (the network's server), or as a client of another player's.</summary>
+    public static void Join(bool host = true)
+    {
+        InLobby = BoltNetwork.isRunning = true;
+        BoltNetwork.isServer = host;
+    }
 
+    /// <summary>Back to a game of one: offline, no lobby.</summary>
     public static void Leave()
     {
-        InLobby = false;
+        InLobby = BoltNetwork.isRunning = BoltNetwork.isServer = false;
         Inbox.Clear();
     }
 

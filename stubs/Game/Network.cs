@@ -1,8 +1,9 @@
 // Stand-in for the game's network state (Photon Bolt's BoltNetwork), not the library: a game is
-// offline unless the host says it runs as a client.
+// offline until it joins a multiplayer game (see Lobby.Join), where it runs as the server if it is
+// the host, else as a client.
 public static class BoltNetwork
 {
-    public static bool isRunning { get; set; }
-    public static bool isServer { get; set; }
+    public static bool isRunning { get; internal set; }
+    public static bool isServer { get; internal set; }
     public static bool isServerOrNotRunning => !isRunning || isServer;
 }

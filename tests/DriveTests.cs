@@ -15,13 +15,13 @@ public class DriveTests
     {
         var d = Host.Driving();
         World.Controls(1f, 0f, false, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         // 2 m/s² for a second
         Assert.InRange(Speed(d), 1.8f, 2.2f);
-        Engine.Run(5f);
+        Host.Run(5f);
         float realistic = Speed(d);
         Plugin.Speed.Value = SpeedMode.Fun;
-        Engine.Run(10f);
+        Host.Run(10f);
         Assert.Equal(0.35f * Speed(d), realistic, 1);
         Assert.False(d.Cart._engineEmitter.Playing);
     }
@@ -32,7 +32,7 @@ public class DriveTests
         var d = Host.Driving();
         var at = d.Cart.transform.position;
         World.Controls(0f, 1f, false, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         // 35 °/s reached in 0.5 s: 70 - 8.75 degrees
         Assert.Equal(61.25f, d.Cart.transform.eulerAngles.y, 0);
         Assert.True(Vector3.Distance(at, d.Cart.transform.position) < 0.01f);
@@ -43,7 +43,7 @@ public class DriveTests
     {
         var d = Host.Driving();
         World.Controls(1f, 0.5f, true, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.Equal(15f, d.Pose.Boom, 0);
         Assert.Equal(12.5f, d.Pose.Yaw, 0);
         Assert.Equal(0f, Speed(d), 2);
@@ -58,7 +58,7 @@ public class DriveTests
         World.Controls(1f, 0f, false, false);
         // The right button, 125 up of the full 250: half the arm's 20 °/s.
         World.Mouse(false, true, 0f, 125f);
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.Equal(10f, d.Pose.Arm, 0);
         Assert.True(Speed(d) > 1f);
         Assert.Equal(0f, look.Pitch);
@@ -72,13 +72,13 @@ public class DriveTests
         near.transform.position = d.Cart.transform.TransformPoint(new Vector3(1.1f, 0.5f, 2.2f));
         near.AddComponent<BoxCollider>().size = new Vector3(0.2f, 1f, 0.2f);
         var sapling = near.AddComponent<Sons.Gameplay.TreeCutting.TreeCutManager>();
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.False(sapling.Felled);
         Assert.All(d.Zones, z => Assert.False(z.Go.activeSelf));
         Assert.True(d.Shapes.All(s => s.Collider.enabled));
 
         World.Controls(1f, 0f, false, false);
-        Engine.Run(4f);
+        Host.Run(4f);
         Assert.True(sapling.Felled);
         Assert.True(Object.FindObjectsOfType<Sons.Gameplay.TreeCutting.TreeSwapper>().Length == 0);
         Assert.True(Object.FindObjectsOfType<Sons.Gameplay.BreakableObject>().Single().Broken);
@@ -91,11 +91,11 @@ public class DriveTests
     {
         var d = Host.Driving("[Parts]\nArmForce = 0\n");
         bool Red() => ScreenPixels(d).Any(p => p == (235, 40, 30));
-        Engine.Run(0.5f);
+        Host.Run(0.5f);
         Assert.False(Red());
         // The boom lowered puts the bucket into the ground, as deep as GroundDepth.
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         Assert.True(d.Shown.BucketPressing);
         Assert.True(Red());
     }
@@ -111,11 +111,11 @@ public class DriveTests
     public void EngineLoopPlaysWhileOccupiedAndStopsWhenTheGameIsLeft()
     {
         Host.Driving();
-        Engine.Run(0.5f);
+        Host.Run(0.5f);
         bool Engine1() => FMOD_StudioSystem.Playing.Any(s => s.Path == Plugin.EngineSound.Value);
         Assert.True(Engine1());
         World.Quit();
-        Engine.Run(0.1f);
+        Host.Run(0.1f);
         Assert.False(Engine1());
     }
 
@@ -124,10 +124,10 @@ public class DriveTests
     {
         var d = Host.Driving();
         var belt = d.Model.GetComponentsInChildren<MeshFilter>().First(f => f.name == "ExcavatorABottomAMeshLOD0");
-        Engine.Run(0.5f);
+        Host.Run(0.5f);
         var standing = belt.sharedMesh;
         World.Controls(1f, 0f, false, false);
-        Engine.Run(0.3f);
+        Host.Run(0.3f);
         Assert.NotEqual(standing, belt.sharedMesh);
     }
 
@@ -138,9 +138,9 @@ public class DriveTests
         var d = Excavators.Made[0];
         var fear = d.Fear.GetComponent<Sons.Ai.Vail.StimuliTypes.ScaryObject>();
         fear.enabled = false;
-        Engine.Run(4.9f);
+        Host.Run(4.9f);
         Assert.False(fear.enabled);
-        Engine.Run(0.2f);
+        Host.Run(0.2f);
         Assert.True(fear.enabled);
     }
 }

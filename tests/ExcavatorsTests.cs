@@ -14,15 +14,15 @@ public class ExcavatorsTests
         Host.Start("[Performance]\nScanSeconds = 2\n\n[Debug]\nFullLogging = true\n");
         // Far from both: the group is found, nothing is loaded near the player yet.
         World.WalkTo(300f, 300f);
-        Engine.Run(1.9f);
+        Host.Run(1.9f);
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("Excavator search"));
-        Engine.Run(0.2f);
+        Host.Run(0.2f);
         Assert.Contains(Host.Log, l => l.StartsWith("Excavator search: 2 excavators found, 0 loaded"));
         Assert.Empty(Excavators.Made);
 
         // The game loads the first one as the player comes near, and tells the mod.
         World.WalkTo(10f, -55f);
-        Engine.Run(0.1f);
+        Host.Run(0.1f);
         var made = Assert.Single(Excavators.Made);
         Assert.True(Vector3.Distance(new Vector3(10f, 0f, 20f), made.Cart.transform.position) < 0.05f);
     }
@@ -33,12 +33,12 @@ public class ExcavatorsTests
         Host.Start("[General]\nEnabled = false\n\n[Debug]\nFullLogging = true\n", enter: false);
         // A game without the group yet: searched every ScanSeconds.
         TheForest.Utils.LocalPlayer.Transform = new GameObject("LocalPlayer").transform;
-        Engine.Run(10.1f);
+        Host.Run(10.1f);
         Assert.Equal(2, Host.Log.Count(l => l.Contains("group 'ExcavatorGroup' not found")));
 
         World.Quit();
         World.Enter(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "save"));
-        Engine.Run(5.1f);
+        Host.Run(5.1f);
         Assert.Contains(Host.Log, l => l.StartsWith("Excavator search: 2 excavators found, 2 loaded"));
         Assert.Empty(Excavators.Made);
         Assert.Equal(2, GameObject.Find(World.GroupName).transform.childCount);
@@ -74,7 +74,7 @@ public class ExcavatorsTests
         var door = cart._playerInteractions[0].transform.position;
         World.WalkTo(door.x, door.z);
         Assert.Equal(0, World.Sit());
-        Engine.Run(1f);
+        Host.Run(1f);
         AssertNear(cart._playerLocatorEnds[0].position, TheForest.Utils.LocalPlayer.Transform.position);
         // Driven here, the model's own convex pieces collide instead of the game's boxes.
         Assert.Equal(7, d.Shapes.Count);

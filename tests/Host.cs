@@ -57,7 +57,14 @@ internal static class Host
     internal static Plugin Found(string config = null)
     {
         var plugin = Start(config);
-        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        Run(Plugin.ScanSeconds.Value + 0.1f);
         return plugin;
+    }
+
+    /// <summary>Runs the game for the given seconds; none of the scripts may have thrown meanwhile.</summary>
+    internal static void Run(float seconds)
+    {
+        Engine.Run(seconds);
+        Assert.Empty(Engine.Errors);
     }
 }

@@ -15,9 +15,9 @@ public class PushTests
         var d = Host.Driving("[Parts]\nMaxLiftTilt = 5\n");
         // The boom lowered: the work button with the throttle back.
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.True(d.Contact.Pushing || Pitch(d) > 2f);
-        Engine.Run(2f);
+        Host.Run(2f);
         Assert.InRange(Pitch(d), 4f, 6.5f);
         // Past the tilt the parts only hold the machine: the boom goes no deeper.
         Assert.True(d.Pose.Boom > Plugin.BoomMin.Value);
@@ -28,7 +28,7 @@ public class PushTests
     {
         var d = Host.Driving("[Parts]\nArmForce = 0\n");
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(3f);
+        Host.Run(3f);
         Assert.InRange(Pitch(d), -0.5f, 0.5f);
         Assert.InRange(d.Pose.Boom, -15f, -5f);
         Assert.InRange(d.Pressed.Depth, 0.01f, Plugin.GroundDepth.Value + 0.01f);

@@ -13,17 +13,17 @@ public class SaveTests
     {
         var d = Host.Driving();
         World.Controls(1f, 0.5f, false, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         World.Controls(0f, 1f, true, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         var (at, pose) = (d.Cart.transform.position, d.Pose);
         Sons.Save.SaveGame.Save();
         var save = Sons.Save.SaveGame.Folder;
 
         World.Quit();
-        Engine.Run(1f);
+        Host.Run(1f);
         World.Enter(save);
-        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        Host.Run(Plugin.ScanSeconds.Value + 0.1f);
         Assert.Equal(2, Excavators.Made.Count);
         var back = Excavators.Made[0];
         Assert.True(Vector3.Distance(at, back.Cart.transform.position) < 0.05f);
@@ -37,7 +37,7 @@ public class SaveTests
         Host.Start();
         Directory.CreateDirectory(Sons.Save.SaveGame.Folder);
         File.WriteAllText(Path.Combine(Sons.Save.SaveGame.Folder, Excavators.SaveFile), "{ not a save");
-        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        Host.Run(Plugin.ScanSeconds.Value + 0.1f);
         Assert.Contains(Host.Log, l => l.Contains("could not be read"));
         Assert.True(Vector3.Distance(World.Excavators[0].At, Excavators.Made[0].Cart.transform.position) < 0.05f);
     }

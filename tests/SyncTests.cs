@@ -15,12 +15,12 @@ public class SyncTests
         Lobby.Join();
         var d = Excavators.Made[1];
         Lobby.SendFrom(2, $"DrivableExcavator {d.NetId} -170 30 -10 0");
-        Engine.Run(0.4f);
+        Host.Run(0.4f);
         // 0.4 s: the cab 10 degrees the short way (25 °/s), the boom 6 (15 °/s), the arm 8 (20 °/s).
         Assert.Equal(-10f, d.Pose.Yaw, 0);
         Assert.Equal(6f, d.Pose.Boom, 0);
         Assert.Equal(-8f, d.Pose.Arm, 0);
-        Engine.Run(7f);
+        Host.Run(7f);
         Assert.Equal((-170f, 30f, -10f), (d.Pose.Yaw, d.Pose.Boom, d.Pose.Arm), (a, b) => System.Math.Abs(a.Item1 - b.Item1) + System.Math.Abs(a.Item2 - b.Item2) + System.Math.Abs(a.Item3 - b.Item3) < 0.01f);
     }
 
@@ -28,10 +28,10 @@ public class SyncTests
     public void DrivenAnglesAreSentSyncPerSecondTimesASecondOnlyInALobby()
     {
         var d = Host.Driving("[Multiplayer]\nSyncPerSecond = 5\n");
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.Empty(Lobby.Carried);
         Lobby.Join();
-        Engine.Run(2f);
+        Host.Run(2f);
         Assert.InRange(Lobby.Carried.Count, 10, 11);
         Assert.All(Lobby.Carried, m => Assert.StartsWith($"DrivableExcavator {d.NetId} ", m.Text));
     }

@@ -120,15 +120,27 @@ public class DriveTests
     }
 
     [Fact]
-    public void BeltFrameAdvancesWithGroundSpeed()
+    public void BeltFrameFollowsTheDistanceDrivenOnlyWithinTrackDistance()
     {
         var d = Host.Driving();
         var belt = d.Model.GetComponentsInChildren<MeshFilter>().First(f => f.name == "ExcavatorABottomAMeshLOD0");
-        Host.Run(0.5f);
-        var standing = belt.sharedMesh;
+        float start = d.Cart.transform.position.z;
         World.Controls(1f, 0f, false, false);
-        Host.Run(0.3f);
-        Assert.NotEqual(standing, belt.sharedMesh);
+        for (int i = 0; i < 50; i++)
+        {
+            Host.Run(0.02f);
+            // The belt runs back as far as the machine drives forward (north), 8 frames a 0.1858 m
+            // link: 0.05 m is 0.27 of a link, 0.73 back, frame 5 (or a frame either side).
+            float links = (d.Cart.transform.position.z - start) / 0.1858f;
+            int wanted = (int)((1f - (links - Mathf.Floor(links))) * 8f) % 8;
+            int frame = int.Parse(belt.sharedMesh.name.Split("_belt")[1]);
+            Assert.Contains((frame - wanted + 8) % 8, new[] { 7, 0, 1 });
+        }
+        // Farther from the player than TrackDistance, it stands.
+        Plugin.TrackDistance.Value = 1f;
+        var shown = belt.sharedMesh;
+        Host.Run(0.5f);
+        Assert.Equal(shown, belt.sharedMesh);
     }
 
     [Fact]

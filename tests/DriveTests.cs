@@ -91,6 +91,7 @@ public class DriveTests
     {
         var d = Host.Driving("[Parts]\nArmForce = 0\n");
         bool Red() => ScreenPixels(d).Any(p => p == (235, 40, 30));
+        // Drawn at once, the bucket above the ground: not red.
         Host.Run(0.5f);
         Assert.False(Red());
         // The boom lowered puts the bucket into the ground, as deep as GroundDepth.

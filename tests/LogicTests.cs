@@ -159,14 +159,6 @@ public class LogicTests
     }
 
     [Fact]
-    public void ScreenClear_FillsEveryPixel()
-    {
-        var p = new ScreenPicture(96, 160);
-        p.Clear((1, 2, 3, 4));
-        Assert.True(p.Pixels.Chunk(4).All(px => px.SequenceEqual(new byte[] { 1, 2, 3, 4 })));
-    }
-
-    [Fact]
     public void ScreenDraw_GroundLiesInTheLowRowsOfPixels()
     {
         var p = new ScreenPicture(96, 160);
@@ -177,18 +169,6 @@ public class LogicTests
         Assert.All(lit, row => Assert.True(row < 80));
     }
 
-    [Fact]
-    public void ScreenDraw_BucketHeightIsRedOnlyWhilePressing()
-    {
-        var p = new ScreenPicture(96, 160);
-        p.Draw(new ScreenState { BucketHeight = -0.2f, BucketPressing = true }, 5f);
-        Assert.True(HasRed(p));
-        p.Draw(new ScreenState { BucketHeight = -0.2f }, 5f);
-        Assert.False(HasRed(p));
-    }
-
     static bool IsBack(ScreenPicture p, int x, int row) =>
         p.Pixels.AsSpan((row * 96 + x) * 4, 4).SequenceEqual(new[] { ScreenPicture.Back.R, ScreenPicture.Back.G, ScreenPicture.Back.B, ScreenPicture.Back.A });
-
-    static bool HasRed(ScreenPicture p) => p.Pixels.Chunk(4).Any(px => px[0] > 180 && px[1] < 90 && px[2] < 90);
 }

@@ -51,6 +51,22 @@ public class DriveTests
     }
 
     [Fact]
+    public void AboveWorkMaxSpeedTheWorkButtonBrakesAndTheBoomWaits()
+    {
+        var d = Host.Driving();
+        World.Controls(1f, 0f, false, false);
+        Host.Run(1f);
+        // At 2 m/s, over 0.5: the button brakes as the hand brake does (8 m/s², from the next step).
+        World.Controls(1f, 0f, true, false);
+        Host.Run(0.1f);
+        Assert.Equal(0f, d.Pose.Boom);
+        Assert.InRange(Speed(d), 1.3f, 1.45f);
+        // Under 0.5 it moves the boom.
+        Host.Run(1f);
+        Assert.True(d.Pose.Boom > 5f);
+    }
+
+    [Fact]
     public void HoldSpeedStickMovesTheArmAtHalfSpeedWhileDrivingWithTheCameraStill()
     {
         var d = Host.Driving();
@@ -101,6 +117,15 @@ public class DriveTests
         Assert.True(Red());
     }
 
+    [Fact]
+    public void CabScreenStaysDarkFartherFromThePlayerThanScreenDistance()
+    {
+        // The driver sits about 2.6 m from the machine's centre.
+        var d = Host.Driving("[Screen]\nDistance = 1\n");
+        Host.Run(0.5f);
+        Assert.True(ScreenPixels(d).All(p => p == (10, 12, 16)));
+    }
+
     private static (byte, byte, byte)[] ScreenPixels(Excavators.Drivable d)
     {
         var screen = d.Model.GetComponentsInChildren<MeshRenderer>().First(r => r.name == "DrivableExcavatorScreen");
@@ -142,6 +167,25 @@ public class DriveTests
         var shown = belt.sharedMesh;
         Host.Run(0.5f);
         Assert.Equal(shown, belt.sharedMesh);
+    }
+
+    [Fact]
+    public void SoundHeardUnderQuietSoundDbIsWarnedOfWhenTheDriverLeaves()
+    {
+        Host.Driving("[Debug]\nFullLogging = true\n");
+        bool Warned() => Host.Log.Exists(l => l.Contains("(engine) played almost silent"));
+        Host.Run(1.5f);
+        World.GetOut();
+        Host.Run(0.1f);
+        // Heard from the cab at 0 dB; at Volume 0.005 only at -46 dB, under -40.
+        Assert.Contains(Host.Log, l => l.Contains("engine audibility peak 0 dB"));
+        Assert.False(Warned());
+        Plugin.SoundVolume.Value = 0.005f;
+        World.Sit();
+        Host.Run(1.5f);
+        World.GetOut();
+        Host.Run(0.1f);
+        Assert.True(Warned());
     }
 
     [Fact]

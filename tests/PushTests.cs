@@ -33,4 +33,23 @@ public class PushTests
         Assert.InRange(d.Pose.Boom, -15f, -5f);
         Assert.InRange(d.Pressed.Depth, 0.01f, Plugin.GroundDepth.Value + 0.01f);
     }
+
+    [Fact]
+    public void BucketPressedIntoTheGroundHoldsTheMachineBackUpToGripTimesThePush()
+    {
+        // How far it drives in a second with the bucket pressed into the ground.
+        float Driven(string grip)
+        {
+            var d = Host.Driving($"[Parts]\nGrip = {grip}\n");
+            World.Controls(-1f, 0f, true, false);
+            Host.Run(1f);
+            float from = d.Cart.transform.position.z;
+            World.Controls(1f, 0f, false, false);
+            Host.Run(1f);
+            return d.Cart.transform.position.z - from;
+        }
+        // Grip 0 slides: at least the metre 2 m/s² gives in a second; Grip 2 holds it to about half.
+        Assert.True(Driven("0") > 1f);
+        Assert.True(Driven("2") < 0.7f);
+    }
 }

@@ -96,6 +96,8 @@ public class DriveTests
         World.Controls(1f, 0f, false, false);
         Host.Run(4f);
         Assert.True(sapling.Felled);
+        // It falls away from the machine, ahead: its 8 m trunk lies 4 m on.
+        Assert.True(GameObject.Find("Sapling trunk").transform.position.z > near.transform.position.z + 3f);
         Assert.True(Object.FindObjectsOfType<Sons.Gameplay.TreeCutting.TreeSwapper>().Length == 0);
         Assert.True(Object.FindObjectsOfType<Sons.Gameplay.BreakableObject>().Single().Broken);
         Assert.Contains(d.Contact.Ignored, c => c.name == "Log");

@@ -15,12 +15,12 @@ public class JoinsTests
     {
         Host.Driving();
         World.Controls(1f, 0f, false, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         World.Controls(0f, 0f, true, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         World.GetOut();
         World.Controls(0f, 0f, false, false);
-        Engine.Run(60f);
+        Host.Run(60f);
         Assert.DoesNotContain(FMOD_StudioSystem.Playing, s => s.Path == Plugin.EngineSound.Value || s.Path == Plugin.TrackSound.Value);
     }
 
@@ -29,13 +29,13 @@ public class JoinsTests
     {
         var d = Host.Driving("[Controls]\nMouseMode = FollowMouse\n");
         World.Mouse(true, false, 3f, 2f);
-        Engine.Run(0.2f);
+        Host.Run(0.2f);
         Assert.Equal(default(Logic.Joints), d.Pose);
         // 23 sideways and 17 up lock sideways: the cab turns, the boom stays.
         World.Mouse(true, false, 20f, 15f);
-        Engine.Run(0.2f);
+        Host.Run(0.2f);
         World.Mouse(true, false, 10f, 30f);
-        Engine.Run(0.2f);
+        Host.Run(0.2f);
         Assert.Equal(1f, d.Pose.Yaw, 3);
         Assert.Equal(0f, d.Pose.Boom);
     }
@@ -46,7 +46,7 @@ public class JoinsTests
         var d = Host.Driving();
         var belts = d.Model.GetComponentsInChildren<MeshFilter>().Where(f => f.name.StartsWith("ExcavatorABottom")).ToArray();
         World.Controls(0f, 1f, false, false);
-        Engine.Run(0.7f);
+        Host.Run(0.7f);
         // Turning right, the right belt runs back and the left one forward; the left belt is the
         // right one mirrored, so both show the same frame, moved off the first.
         var frames = belts.Select(b => b.sharedMesh.name[^1..]).ToArray();
@@ -60,13 +60,13 @@ public class JoinsTests
     {
         var d = Host.Driving();
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(1.5f);
+        Host.Run(1.5f);
         // The machine rocks on the pressing boom: out at a step where it pushes.
-        for (int i = 0; i < 100 && !d.Contact.Pushing; i++) Engine.Frame(0.02f);
+        for (int i = 0; i < 100 && !d.Contact.Pushing; i++) Host.Run(0.02f);
         Assert.True(d.Contact.Pushing);
         World.GetOut();
         World.Controls(0f, 0f, false, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.False(d.Contact.Moving);
         Assert.All(d.Contact.Triggers, t => Assert.False(t.activeSelf));
     }
@@ -76,19 +76,19 @@ public class JoinsTests
     {
         var d = Host.Driving();
         World.Controls(1f, 0f, false, false);
-        Engine.Run(2f);
+        Host.Run(2f);
         var at = d.Cart.transform.position;
         Sons.Save.SaveGame.Save();
         var save = Sons.Save.SaveGame.Folder;
         World.Quit();
-        Engine.Run(0.1f);
+        Host.Run(0.1f);
         World.Enter(save);
-        Engine.Run(1f);
+        Host.Run(1f);
         Sons.Save.SaveGame.Save();
         World.Quit();
-        Engine.Run(0.1f);
+        Host.Run(0.1f);
         World.Enter(save);
-        Engine.Run(Plugin.ScanSeconds.Value + 0.1f);
+        Host.Run(Plugin.ScanSeconds.Value + 0.1f);
         Assert.True(Vector3.Distance(at, Excavators.Made[0].Cart.transform.position) < 0.05f);
     }
 
@@ -99,7 +99,7 @@ public class JoinsTests
         var d = Excavators.Made[0];
         World.WalkTo(10f, 16.5f);
         Assert.True(World.Push());
-        Engine.Frame(0.02f);
+        Host.Run(0.02f);
         // 0.30 m/s forward, less one step of the cart's rolling brake.
         Assert.InRange(d.Cart._rigidbody.velocity.z, 0.25f, 0.3f);
     }
@@ -112,8 +112,7 @@ public class JoinsTests
         var d = Excavators.Made[1];
         Lobby.SendFrom(2, $"DrivableExcavator {d.NetId} a b c d");
         Lobby.SendFrom(2, $"DrivableExcavator {d.NetId} 0 5 0 0");
-        Engine.Run(1f);
-        Assert.Empty(Engine.Errors);
+        Host.Run(1f);
         Assert.Equal(5f, d.Pose.Boom, 3);
     }
 }

@@ -15,9 +15,9 @@ public class PushTests
         var d = Host.Driving("[Parts]\nMaxLiftTilt = 5\n");
         // The boom lowered: the work button with the throttle back.
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(1f);
+        Host.Run(1f);
         Assert.True(d.Contact.Pushing || Pitch(d) > 2f);
-        Engine.Run(2f);
+        Host.Run(2f);
         Assert.InRange(Pitch(d), 4f, 6.5f);
         // Past the tilt the parts only hold the machine: the boom goes no deeper.
         Assert.True(d.Pose.Boom > Plugin.BoomMin.Value);
@@ -28,9 +28,28 @@ public class PushTests
     {
         var d = Host.Driving("[Parts]\nArmForce = 0\n");
         World.Controls(-1f, 0f, true, false);
-        Engine.Run(3f);
+        Host.Run(3f);
         Assert.InRange(Pitch(d), -0.5f, 0.5f);
         Assert.InRange(d.Pose.Boom, -15f, -5f);
         Assert.InRange(d.Pressed.Depth, 0.01f, Plugin.GroundDepth.Value + 0.01f);
+    }
+
+    [Fact]
+    public void BucketPressedIntoTheGroundHoldsTheMachineBackUpToGripTimesThePush()
+    {
+        // How far it drives in a second with the bucket pressed into the ground.
+        float Driven(string grip)
+        {
+            var d = Host.Driving($"[Parts]\nGrip = {grip}\n");
+            World.Controls(-1f, 0f, true, false);
+            Host.Run(1f);
+            float from = d.Cart.transform.position.z;
+            World.Controls(1f, 0f, false, false);
+            Host.Run(1f);
+            return d.Cart.transform.position.z - from;
+        }
+        // Grip 0 slides: at least the metre 2 m/s² gives in a second; Grip 2 holds it to about half.
+        Assert.True(Driven("0") > 1f);
+        Assert.True(Driven("2") < 0.7f);
     }
 }

@@ -63,6 +63,11 @@ public static class World
         var player = new GameObject("LocalPlayer") { layer = LayerMask.NameToLayer("Player") };
         player.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
         player.AddComponent<Sons.Input.MouseLook>();
+        // the player's camera, at eye height, hears the 3D sounds
+        var camera = new GameObject("PlayerCamera");
+        camera.transform.SetParent(player.transform, false);
+        camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+        camera.AddComponent<FMODUnity.StudioListener>();
         Controls(0f, 0f, false, false);
         Mouse(false, false, 0f, 0f);
         LocalPlayer.Transform = player.transform;
@@ -240,7 +245,8 @@ public static class World
             w.center = new Vector3(x, 0.35f, z);
             w.radius = 0.3f;
             w.suspensionDistance = 0.05f;
-            w.suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
+            // 250 kg on each wheel presses its spring 9.81 × 250 / 100000 = 0.025 m: half its travel
+            w.suspensionSpring = new JointSpring { spring = 100000f, damper = 4500f };
             return w;
         }
         cart._frontLeftWheelCollider = Wheel("WheelFL", -0.65f, 0.95f);

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Terrain, not the real engine: flat ground at the height of the terrain's
-// origin over a square, sampled by SampleHeight.
+// Stand-in for UnityEngine.Terrain, not the real engine: flat ground at height 0 over a square,
+// sampled by SampleHeight.
 namespace UnityEngine;
 
 public sealed class Terrain : Behaviour
@@ -11,7 +11,7 @@ public sealed class Terrain : Behaviour
 
     public Terrain() { activeTerrain = this; }
 
-    /// <summary>The height of the ground over the terrain's origin at a world x and z: 0, as it is flat.</summary>
+    /// <summary>The height of the ground at a world x and z: 0, as it is flat.</summary>
     public float SampleHeight(Vector3 at) => 0f;
 
     internal Bounds LocalBox => new Bounds(new Vector3(0, -50, 0), new Vector3(2 * HalfSize, 100f, 2 * HalfSize));

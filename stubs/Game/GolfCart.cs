@@ -83,13 +83,13 @@ public class GolfCartController : MonoBehaviour
         var terrain = Terrain.activeTerrain;
         var body = _rigidbody;
         var wheels = new[] { _frontLeftWheelCollider, _frontRightWheelCollider, _rearLeftWheelCollider, _rearRightWheelCollider };
-        bool grounded = false;
+        int grounded = 0;
         foreach (var w in wheels)
         {
             var bottom = w.transform.TransformPoint(w.center) - t.up * (w.radius + w.suspensionDistance);
             float depth = (terrain != null ? terrain.SampleHeight(bottom) : 0f) - bottom.y;
             if (depth <= 0f) continue;
-            grounded = true;
+            grounded++;
             // the body's mass as felt at this point, less where a push there also turns it
             var arm = Vector3.Cross(bottom - body.worldCenterOfMass, Vector3.up);
             float felt = 1f / (1f / body.mass + arm.sqrMagnitude / body.Inertia);
@@ -99,7 +99,7 @@ public class GolfCartController : MonoBehaviour
             float push = spring.spring * depth * dt + damping;
             if (push > 0f) body.AddForceAtPosition(Vector3.up * push, bottom, ForceMode.Impulse);
         }
-        if (!grounded) return;
+        if (grounded == 0) return;
         var v = body.velocity;
         // The drive along the cart's forward: throttle pulls toward the top speed, the hand brake and
         // a released throttle slow it, boost raises the top speed.
@@ -118,9 +118,9 @@ public class GolfCartController : MonoBehaviour
             ? Mathf.Max(0.5f, Mathf.Abs(_frontLeftWheelCollider.center.z - _rearLeftWheelCollider.center.z)) : 1.9f;
         float yawRate = newSpeed / wheelbase * Mathf.Tan(_steerInput * 30f * Mathf.Deg2Rad);
         _rigidbody.angularVelocity = Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up) + Vector3.up * yawRate;
-        // standing still on its wheels with nothing to move it, it sleeps, as bodies at rest do; the
-        // springs' push that holds this step's gravity (9.81 × 0.02 = 0.196 m/s) is no movement
-        if (Mathf.Abs(newSpeed) < 0.01f && Mathf.Abs(yawRate) < 0.01f && Mathf.Abs(v.y + Physics.gravity.y * dt) < 0.05f && Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up).magnitude < 0.01f) _rigidbody.Sleep();
+        // standing still on all its wheels with nothing to move it, it sleeps, as bodies at rest do;
+        // the springs' push that holds this step's gravity (9.81 × 0.02 = 0.196 m/s) is no movement
+        if (grounded == wheels.Length && Mathf.Abs(newSpeed) < 0.01f && Mathf.Abs(yawRate) < 0.01f && Mathf.Abs(v.y + Physics.gravity.y * dt) < 0.05f && Vector3.ProjectOnPlane(_rigidbody.angularVelocity, Vector3.up).magnitude < 0.01f) _rigidbody.Sleep();
         // its own sounds: the motor while driven, the wheels and bumps while rolling, the beeps backwards
         bool driven = _seatedPlayers[_driverSlot] != null;
         _engineEmitter?.Play(driven);

@@ -115,4 +115,17 @@ public class JoinsTests
         Host.Run(1f);
         Assert.Equal(5f, d.Pose.Boom, 3);
     }
+
+    [Fact]
+    public void OnAClientTheTreeIsLeftStandingAndDrivenThroughFlat()
+    {
+        var d = Host.Driving();
+        Lobby.Join(host: false);
+        World.Controls(1f, 0f, false, false);
+        Host.Run(4f);
+        // The tree at z 32 is the server's to fell; here the machine passes it, level.
+        Assert.False(Assert.Single(Object.FindObjectsOfType<Sons.Gameplay.TreeCutting.TreeSwapper>()).Felled);
+        Assert.True(d.Cart.transform.position.z > 33f);
+        Assert.InRange(Vector3.Angle(d.Cart.transform.up, Vector3.up), 0f, 2f);
+    }
 }

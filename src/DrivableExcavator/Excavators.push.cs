@@ -53,7 +53,8 @@ public partial class Excavators
             foreach (var near in d.Near)
                 foreach (var other in near.Near.Values)
                 {
-                    if (!Solid(other, d.Cart.transform)
+                    // What the vehicle passes through, such as a tree on a client, holds nothing.
+                    if (!Solid(other, d.Cart.transform) || d.Contact != null && d.Contact.Ignored.Contains(other)
                         || !Physics.ComputePenetration(s.Collider, s.Transform.position, s.Transform.rotation, other, other.transform.position, other.transform.rotation, out var normal, out float depth)
                         || depth <= press.Depth) continue;
                     // The deepest point is the piece's corner furthest against the normal.

@@ -315,7 +315,7 @@ internal sealed class Sounds
 
     private static void Failed(string path, string what, Exception e)
     {
-        ModLog.Once("sound failed " + path,
+        ModLog.Once("sound failed " + path + " " + what,
             $"Excavator sound '{path}' {what}: {e.GetType().Name}: "
             + $"{e.Message} at {FirstFrame(e)}", LogLevel.Error);
     }

@@ -301,7 +301,7 @@ namespace DrivableExcavator
             if (SyncPerSecond.Value <= 0) { Logger.LogWarning($"[Multiplayer] SyncPerSecond {SyncPerSecond.Value} refused (must be above 0): 4 used"); SyncPerSecond.Value = 4f; }
             // Zero would divide by zero in every volume.
             if (HearDistance.Value <= 0) { Logger.LogWarning($"[Sounds] HearDistance {HearDistance.Value} refused (must be above 0, every sound would divide by zero): 60 used"); HearDistance.Value = 60f; }
-            if (MassFactor.Value <= 0) { Logger.LogWarning($"[Physics] MassFactor {MassFactor.Value} refused (must be above 0, the physics would break): 10 used"); MassFactor.Value = 10f; }
+            if (MassFactor.Value <= 0) { Logger.LogWarning($"[Physics] MassFactor {MassFactor.Value} refused (must be above 0, the physics would break): 20 used"); MassFactor.Value = 20f; }
 
             // Sections moved between versions keep their old value (see SettingMove).
             SettingMove.Move(Config, "Parts", "GroundLift", ArmForce);

@@ -121,7 +121,7 @@ namespace DrivableExcavator
                 // Off while the components are attached, so the trigger only starts once its vehicle
                 // is set.
                 go.SetActive(false);
-                // Under the piece's own parent, with the same local numbers.
+                // Under the box's or the shape's own transform, with the same local numbers.
                 go.transform.SetParent(parent, false);
                 // Layer 0 is Unity's Default layer.
                 go.layer = 0;
@@ -159,7 +159,7 @@ namespace DrivableExcavator
                     if (inside) continue;
                     // At most one trigger per shape. The first outside corner settles it even when
                     // the ground cut leaves nothing, which is why both paths break.
-                    if (!Trigger(s.Transform.parent, s.Piece.Center, s.Piece.Half * 2f)) break;
+                    if (!Trigger(s.Transform, s.Piece.Center, s.Piece.Half * 2f)) break;
                     extra++;
                     break;
                 }

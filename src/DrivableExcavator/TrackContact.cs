@@ -17,14 +17,14 @@ namespace DrivableExcavator
     public class TrackContact : MonoBehaviour
     {
         // The Terrain and Player layers, read at the first check.
-        private static int _terrainLayer = -2, _player = -2;
+        private static int _terrainLayer = -2, _playerLayer = -2;
         /// <summary>
         /// Set right after AddComponent, while the object is still inactive. While it is null,
         /// Touch answers nothing.
         /// </summary>
         private Vehicle _v;
         // The Character and CharacterTrigger layers, read together with the Player layer.
-        private static int _character, _characterTrigger;
+        private static int _characterLayer, _characterTriggerLayer;
 
         /// <summary>
         /// Il2CppInterop creates injected MonoBehaviours through this pointer constructor.
@@ -81,7 +81,6 @@ namespace DrivableExcavator
             // for the vehicle's own solids.
             foreach (Collider c in v.Own) v.Done.Add(c.GetInstanceID());
             // The volumes made so far, in their parent's local coordinates.
-            float ground = cartGround;
             var zones = new List<(Matrix4x4 Inv, Vector3 Center, Vector3 Half)>();
             // A trigger on the given parent, grown by the contact depth on every side and cut off at
             // the bottom where it would reach below the ground; none when nothing would be left.
@@ -102,20 +101,20 @@ namespace DrivableExcavator
                 // How far the grown box's lowest corner, in the cart's local height, lies under
                 // ground plus ContactAboveGround. Example: ground 0, above 0.2, bottom 0.05, depth
                 // 0.1 gives 0.25.
-                float over = ground + Plugin.ContactAboveGround.Value - (Bottom(cart, parent, center, size) - Plugin.ContactDepth.Value);
+                float over = cartGround + Plugin.ContactAboveGround.Value - (Bottom(cart, parent, center, size) - Plugin.ContactDepth.Value);
                 // The cut is made only when the parent's up is within about 26 degrees of the
                 // cart's up, either way round. Only then is a cut along local y a cut in height;
                 // otherwise the box stays whole.
                 if (over > 0f && Mathf.Abs(Vector3.Dot(parent.up, cart.up)) > 0.9f)
                 {
-                    float left = over / Mathf.Max(Mathf.Abs(s.y), 0.01f);
+                    float cut = over / Mathf.Max(Mathf.Abs(s.y), 0.01f);
                     // The whole box would lie under the line, so no trigger is made.
-                    if (left >= volSize.y) return false;
-                    volSize -= new Vector3(0f, left, 0f);
+                    if (cut >= volSize.y) return false;
+                    volSize -= new Vector3(0f, cut, 0f);
                     // Half the cut moves the center, so the bottom rises and the top stays. The
                     // sign covers a parent flipped against the cart. Example: size y 1 and cut
                     // 0.25 give 0.75, with the center shifted 0.125.
-                    volCenter += new Vector3(0f, left * 0.5f * Mathf.Sign(Vector3.Dot(parent.up, cart.up)), 0f);
+                    volCenter += new Vector3(0f, cut * 0.5f * Mathf.Sign(Vector3.Dot(parent.up, cart.up)), 0f);
                 }
                 var go = new GameObject("DrivableExcavatorContact");
                 // Off while the components are attached, so the trigger only starts once its vehicle
@@ -135,11 +134,11 @@ namespace DrivableExcavator
                 return true;
             }
             int boxes = 0;
-            foreach (BoxCollider m in model.GetComponentsInChildren<BoxCollider>(true))
+            foreach (BoxCollider box in model.GetComponentsInChildren<BoxCollider>(true))
             {
                 // Only solid boxes get volumes; the model's own triggers are skipped.
-                if (m.isTrigger) continue;
-                if (Trigger(m.transform, m.center, m.size)) boxes++;
+                if (box.isTrigger) continue;
+                if (Trigger(box.transform, box.center, box.size)) boxes++;
             }
             // A collision shape with a corner outside every box volume above gets its own trigger.
             int before = zones.Count, extra = 0;
@@ -248,11 +247,10 @@ namespace DrivableExcavator
                     {
                         if (server)
                         {
-                            Bounds db = other.bounds;
                             // The fall direction is flat against the cart's up. Under 0.1 long
                             // (square 0.01), the cart's forward is used instead of normalizing a
                             // near-zero vector.
-                            Vector3 away = Vector3.ProjectOnPlane(db.center
+                            Vector3 away = Vector3.ProjectOnPlane(other.bounds.center
                                 - transform.position, _v.Cart.up);
                             away = away.sqrMagnitude > 0.01f
                                 ? away.normalized : _v.Cart.forward;
@@ -261,7 +259,7 @@ namespace DrivableExcavator
                             if (!_v.TreeLogged)
                             {
                                 _v.TreeLogged = true;
-                                Plugin.Logger.LogInfo($"Excavator: a tree was knocked down by '{this.name}' on {transform.parent.name} ({other.name}); written once per vehicle");
+                                Plugin.Logger.LogInfo($"Excavator: a tree was knocked down by '{name}' on {transform.parent.name} ({other.name}); written once per vehicle");
                             }
                         }
                         Sounds.OneShot(Plugin.CrashSound.Value, other.ClosestPointOnBounds(transform.position));
@@ -319,7 +317,7 @@ namespace DrivableExcavator
                 if (body != null && !body.isKinematic) return;
                 ModLog.Trace($"Excavator: '{other.name}' blocks as usual on {transform.parent.name} (not broken: rock, cliff, ground mesh, or its [Destruction] setting is off)");
             }
-            catch (Exception e) { string k = "contact " + e.Message; ModLog.Once(k, $"Excavator contact failed on {other?.name}: {e.Message} (written once per different error)", LogLevel.Error); }
+            catch (Exception e) { ModLog.Once("contact " + e.Message, $"Excavator contact failed on {other?.name}: {e.Message} (written once per different error)", LogLevel.Error); }
         }
 
         // Falling tree trunks and pieces that destroy themselves.
@@ -334,14 +332,14 @@ namespace DrivableExcavator
         // A collider on the Player, Character or CharacterTrigger layer.
         internal static bool IsCharacter(Collider c)
         {
-            if (_player == -2)
+            if (_playerLayer == -2)
             {
-                _player = LayerMask.NameToLayer("Player");
-                _character = LayerMask.NameToLayer("Character");
-                _characterTrigger = LayerMask.NameToLayer("CharacterTrigger");
+                _playerLayer = LayerMask.NameToLayer("Player");
+                _characterLayer = LayerMask.NameToLayer("Character");
+                _characterTriggerLayer = LayerMask.NameToLayer("CharacterTrigger");
             }
             int l = c.gameObject.layer;
-            return l == _player || l == _character || l == _characterTrigger;
+            return l == _playerLayer || l == _characterLayer || l == _characterTriggerLayer;
         }
 
         // A light rigidbody that is no character, golf cart, tree or structure.

@@ -81,7 +81,7 @@ static class Fittings
         if (pieces.Count == 0) return made;
 
         int layer = -1;
-        int lit = 0;
+        int switchedOff = 0;
         foreach (var old in model.GetComponentsInChildren<Collider>(true))
             if (!old.isTrigger)
             {
@@ -89,14 +89,14 @@ static class Fittings
                 // the boxes they replace.
                 if (layer < 0) layer = old.gameObject.layer;
                 old.enabled = false;
-                lit++;
+                switchedOff++;
             }
 
         // Each part name is used once. The first transform with that name gets the pieces, and
         // names left over are reported as missing.
-        var body = new HashSet<string>(pieces.Keys);
+        var namesLeft = new HashSet<string>(pieces.Keys);
         foreach (var part in model.GetComponentsInChildren<Transform>(true))
-            if (body.Remove(part.name))
+            if (namesLeft.Remove(part.name))
                 foreach (var piece in pieces[part.name])
                 {
                     var shape = new GameObject(ShapeName);
@@ -110,9 +110,9 @@ static class Fittings
                     made.Add(new Shape(collider, shape.transform, piece));
                 }
 
-        foreach (var missing in body)
+        foreach (var missing in namesLeft)
             Plugin.Logger.LogWarning($"Excavator shape: part '{missing}' not found in the model, its collision pieces are not made (written once per excavator)");
-        ModLog.Trace($"Excavator shape: {made.Count} convex pieces at the model's own shape, the game's {lit} solid boxes switched off (kept for seats and contact triggers)");
+        ModLog.Trace($"Excavator shape: {made.Count} convex pieces at the model's own shape, the game's {switchedOff} solid boxes switched off (kept for seats and contact triggers)");
         return made;
     }
 
@@ -274,8 +274,6 @@ static class Fittings
     {
         Transform cartRoot = cart.transform;
         var ends = cart._playerLocatorEnds;
-        var starts = cart._playerLocatorStarts;
-        var ejected = cart._disconnectPlayerLocators;
         var interactions = cart._playerInteractions;
         int driver = cart.GetDriverSlotIndex();
         if (ends == null || driver < 0 || driver >= ends.Length || ends[driver] == null)

@@ -55,7 +55,7 @@ internal sealed class Sounds
         private readonly List<(PARAMETER_ID Id, float MinValue, float MaxValue)>
             _parameters = new List<(PARAMETER_ID, float, float)>();
         private string _path, _controls;
-        private EventInstance _i;
+        private EventInstance _instance;
         private bool _made, _playing, _broken, _spatial, _meterFailed;
         private float _peak = -80f, _nextMeter, _playedSeconds;
 
@@ -87,32 +87,32 @@ internal sealed class Sounds
                 // The instance is kept after a fade-out stop, so switching back on starts the same
                 // one without looking the path up again.
                 if (!on || String.IsNullOrWhiteSpace(path)) {
-                    if (_playing) { _i.stop(STOP_MODE.ALLOWFADEOUT); _playing = false; }
+                    if (_playing) { _instance.stop(STOP_MODE.ALLOWFADEOUT); _playing = false; }
                     return;
                 }
 
                 // Make sets _made as soon as FMOD is there, so a path that is not found is looked
-                // up once, not every tick; until then _i stays invalid and this returns.
+                // up once, not every tick; until then _instance stays invalid and this returns.
                 if (!_made && !Make(path)) return;
-                if (!_i.isValid()) return;
+                if (!_instance.isValid()) return;
 
-                _i.set3DAttributes(at.To3DAttributes());
+                _instance.set3DAttributes(at.To3DAttributes());
                 // a 3D instance is faded by FMOD's own falloff, so `near` is only applied to a 2D
                 // one
-                _i.setVolume(_spatial ? volume : volume * near);
-                _i.setPitch(pitch);
+                _instance.setVolume(_spatial ? volume : volume * near);
+                _instance.setPitch(pitch);
                 // the asset's own parameters between their own limits
                 foreach (var p in _parameters) {
                     // e.g. limits 0..100 at level 0.3 give 30
-                    _i.setParameterByID(p.Id,
+                    _instance.setParameterByID(p.Id,
                                         p.MinValue + (p.MaxValue - p.MinValue)
                                         * Mathf.Clamp01(level));
                 }
 
-                _i.getPlaybackState(out var state);
+                _instance.getPlaybackState(out var state);
                 // An instance still fading out is left to finish; once STOPPED it is started again
                 // on a later tick.
-                if (state == PLAYBACK_STATE.STOPPED) _i.start();
+                if (state == PLAYBACK_STATE.STOPPED) _instance.start();
                 _playing = true;
 
                 if (ModLog.Full) Meter(dt);
@@ -141,7 +141,7 @@ internal sealed class Sounds
 
             _made = true;
             var d = fmod.GetEventDescription(path, false);
-            if (!d.isValid() || d.createInstance(out _i) != FMOD.RESULT.OK) {
+            if (!d.isValid() || d.createInstance(out _instance) != FMOD.RESULT.OK) {
                 NotFound(path);
                 return false;
             }
@@ -152,21 +152,21 @@ internal sealed class Sounds
             var controls = new List<string>();
             d.getParameterDescriptionCount(out int controlCount);
             for (int c = 0; c < controlCount; c++) {
-                if (d.getParameterDescriptionByIndex(c, out var ptr) != FMOD.RESULT.OK) continue;
-                string name = ptr.name;
+                if (d.getParameterDescriptionByIndex(c, out var parameter) != FMOD.RESULT.OK) continue;
+                string name = parameter.name;
                 // read-only, automatic and global parameters are not set on the instance, so they
                 // never follow the movement
-                bool followed = (ptr.flags & (PARAMETER_FLAGS.READONLY
-                                              | PARAMETER_FLAGS.AUTOMATIC
-                                              | PARAMETER_FLAGS.GLOBAL)) == 0
+                bool followed = (parameter.flags & (PARAMETER_FLAGS.READONLY
+                                                    | PARAMETER_FLAGS.AUTOMATIC
+                                                    | PARAMETER_FLAGS.GLOBAL)) == 0
                                 && Logic.SoundLevel.Follows(name,
                                     Plugin.SoundLevelControls.Value);
                 if (followed) {
-                    _parameters.Add((ptr.id, ptr.minimum, ptr.maximum));
+                    _parameters.Add((parameter.id, parameter.minimum, parameter.maximum));
                 }
-                controls.Add($"{name} {ptr.minimum}..{ptr.maximum}"
+                controls.Add($"{name} {parameter.minimum}..{parameter.maximum}"
                            + $"{(followed ? " (follows the movement)"
-                                          : $" (left at the game's {ptr.defaultvalue})")}");
+                                          : $" (left at the game's {parameter.defaultvalue})")}");
             }
 
             // the asset's own falloff, read and then replaced by the
@@ -176,7 +176,7 @@ internal sealed class Sounds
                 d.getMinimumDistance(out float minDistance);
                 d.getMaximumDistance(out float maxDistance);
                 // placed here because FMOD only takes these as instance properties
-                Sounds.Distances(_i);
+                Distances(_instance);
                 falloff = $", the game fades it from {minDistance:0.#} to "
                         + $"{maxDistance:0.#} m, set to "
                         + $"{Plugin.SoundFullDistance.Value:0.#} to "
@@ -201,7 +201,7 @@ internal sealed class Sounds
             if (Time.time < _nextMeter) return;
             _nextMeter = Time.time + 0.25f;
 
-            if (_i.getChannelGroup(out var group) != FMOD.RESULT.OK) return;
+            if (_instance.getChannelGroup(out var group) != FMOD.RESULT.OK) return;
             if (group.getAudibility(out var audibility) != FMOD.RESULT.OK) {
                 _meterFailed = true;
                 ModLog.Trace($"Excavator sound '{_path}': how loud it is "
@@ -235,8 +235,8 @@ internal sealed class Sounds
         // stops at once and lets go
         internal void Release()
         {
-            if (_made && _i.isValid()) { _i.stop(STOP_MODE.IMMEDIATE); _i.release(); }
-            _i = default;
+            if (_made && _instance.isValid()) { _instance.stop(STOP_MODE.IMMEDIATE); _instance.release(); }
+            _instance = default;
             // _broken is kept: only a setting change in Run clears it
             _made = _playing = _meterFailed = false;
             _parameters.Clear();

@@ -31,8 +31,8 @@ internal class TrackBelt
     /// <summary>
     /// L is X1 - X0 = 2.8642; the perimeter is 2L + 2πR = 5.7284 + 2.9311 = 8.6595
     /// </summary>
-    private static readonly float L = 2.8642f;
-    private static readonly float Perimeter = 8.659506f;
+    private const float L = X1 - X0;
+    private const float Perimeter = 2f * L + 2f * Mathf.PI * R;
 
     private TrackBelt(
         MeshFilter filter, Mesh[] frames, float sideX, float pitchWorld,
@@ -68,7 +68,7 @@ internal class TrackBelt
             // where the belt sits across the cart and which way it runs,
             // both in the cart's own axes
             float sideX = cart.InverseTransformPoint(
-                side.TransformPoint(new Vector3(0f, 0.4435f, 1.2f))).x;
+                side.TransformPoint(new Vector3(0f, Yc, 1.2f))).x;
             // The sign of the cart's forward in the belt's local X decides which way the phase
             // runs.
             float chainX = side.InverseTransformDirection(cart.forward).x;
@@ -111,7 +111,7 @@ internal class TrackBelt
                 || Array.TrueForAll(frames, f => f != null)))
             return frames;
 
-        var t0 = Stopwatch.StartNew();
+        var clock = Stopwatch.StartNew();
         Mesh[] made = null;
         // at least two frames, so a step is seen
         try { made = Build(src, Math.Max(2, Plugin.TrackFrames.Value)); }
@@ -123,7 +123,7 @@ internal class TrackBelt
         if (made != null) {
             Plugin.Logger.LogInfo($"Excavator tracks: '{src.name}' belt split, "
                                  + $"{made.Length} frames made in "
-                                 + $"{t0.Elapsed.TotalMilliseconds:0} ms"
+                                 + $"{clock.Elapsed.TotalMilliseconds:0} ms"
                                  + " (once per mesh)");
         }
         return made;
@@ -171,7 +171,7 @@ internal class TrackBelt
         int Offset(VertexAttributeDescriptor d)
             => src.GetVertexAttributeOffset(d.attribute);
 
-        float Pf(int v, int c) => BitConverter.ToSingle(
+        float Position(int v, int c) => BitConverter.ToSingle(
             raw[pos.stream],
             v * stride[pos.stream] + Offset(pos) + c * 4);
 
@@ -179,8 +179,8 @@ internal class TrackBelt
         int Root(int v) { while (parent[v] != v) v = parent[v] = parent[parent[v]]; return v; }
         int Index(int i) => wide ? BitConverter.ToInt32(indexBytes, i * 4)
                                  : BitConverter.ToUInt16(indexBytes, i * 2);
-        // this counts indices, not triangles; the loop below steps through them three at a time
-        int triangles = indexBytes.Length / (wide ? 4 : 2);
+        // the loop below steps through the indices three at a time
+        int indexCount = indexBytes.Length / (wide ? 4 : 2);
 
         var found = Find(VertexAttribute.Position);
         if (found == null) throw new InvalidOperationException("no positions");
@@ -195,22 +195,22 @@ internal class TrackBelt
         parent = new int[vertexCount];
         for (int v = 0; v < vertexCount; v++) parent[v] = v;
         // Every index triple joins its three vertices into one connected piece.
-        for (int t = 0; t + 2 < triangles; t += 3) {
+        for (int t = 0; t + 2 < indexCount; t += 3) {
             int a = Root(Index(t));
             parent[Root(Index(t + 1))] = a;
             parent[Root(Index(t + 2))] = a;
         }
 
         var sx = new float[vertexCount]; var off = new float[vertexCount];
-        var band = new HashSet<int>();
+        var fixedPieces = new HashSet<int>();
         for (int v = 0; v < vertexCount; v++) {
-            Project(Pf(v, 0), Pf(v, 1), out sx[v], out off[v]);
+            Project(Position(v, 0), Position(v, 1), out sx[v], out off[v]);
             // one vertex outside the band is enough to fix its whole piece
-            if (off[v] < BandIn || off[v] > BandOut) band.Add(Root(v));
+            if (off[v] < BandIn || off[v] > BandOut) fixedPieces.Add(Root(v));
         }
         var plate = new List<int>();
         for (int v = 0; v < vertexCount; v++)
-            if (!band.Contains(Root(v))) plate.Add(v);
+            if (!fixedPieces.Contains(Root(v))) plate.Add(v);
         ModLog.Trace($"Excavator tracks: '{src.name}' {plate.Count} belt "
                    + $"vertices of {vertexCount} "
                    + $"(tools/track_loop.py found 39418 on LOD0)");
@@ -231,10 +231,10 @@ internal class TrackBelt
             foreach (int v in plate) {
                 float s = sx[v] + shift;
                 Point(s, off[v], out float x, out float y);
-                int mine = v * stride[pos.stream] + Offset(pos);
+                int at = v * stride[pos.stream] + Offset(pos);
                 // only X and Y move; Z, across the belt, is kept
-                Write(dest[pos.stream], mine, x);
-                Write(dest[pos.stream], mine + 4, y);
+                Write(dest[pos.stream], at, x);
+                Write(dest[pos.stream], at + 4, y);
                 // how far the loop turns between where the vertex was and
                 // where it now is
                 float turn = Angle(s) - Angle(sx[v]);
@@ -253,7 +253,7 @@ internal class TrackBelt
                 }
             }
 
-            var m = new Mesh { name = src.name + "_belt" + f.ToString() };
+            var m = new Mesh { name = src.name + "_belt" + f };
             m.SetVertexBufferParams(vertexCount, attrs);
             for (int s = 0; s < streamCount; s++) {
                 m.InternalSetVertexBufferDataFromArray(
@@ -261,9 +261,9 @@ internal class TrackBelt
                     MeshUpdateFlags.DontRecalculateBounds
                   | MeshUpdateFlags.DontValidateIndices);
             }
-            m.SetIndexBufferParams(triangles, src.indexFormat);
+            m.SetIndexBufferParams(indexCount, src.indexFormat);
             m.InternalSetIndexBufferDataFromArray(
-                AsArray(indexBytes), 0, 0, triangles, wide ? 4 : 2,
+                AsArray(indexBytes), 0, 0, indexCount, wide ? 4 : 2,
                 MeshUpdateFlags.DontValidateIndices);
             m.subMeshCount = 1;
             m.SetSubMesh(
@@ -301,9 +301,7 @@ internal class TrackBelt
             float x = BitConverter.ToSingle(b, at), y = BitConverter.ToSingle(b, at + 4);
             Write(b, at, x * ct - y * st); Write(b, at + 4, x * st + y * ct); break; }
         case VertexAttributeFormat.Float16: {
-            float x = Mathf.HalfToFloat(BitConverter.ToUInt16(b, at)), y
-                                                                   = Mathf.HalfToFloat(BitConverter.
-                                                                        ToUInt16(b, at + 2));
+            float x = Mathf.HalfToFloat(BitConverter.ToUInt16(b, at)), y = Mathf.HalfToFloat(BitConverter.ToUInt16(b, at + 2));
             var hx = BitConverter.GetBytes(Mathf.FloatToHalf(x * ct - y * st));
             var hy = BitConverter.GetBytes(Mathf.FloatToHalf(x * st + y * ct));
             b[at] = hx[0]; b[at + 1] = hx[1]; b[at + 2] = hy[0]; b[at + 3] = hy[1];

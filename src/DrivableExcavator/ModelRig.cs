@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using BelneTro.SotfCommon;
 using DrivableExcavator.Logic;
@@ -11,8 +12,8 @@ namespace DrivableExcavator;
 // captured once and every move is composed on top of them, so it is exact
 // however often it runs. Where names repeat, the last "...MeshLOD0" copy found wins.
 internal class ModelRig {
-    private const string P = "ExcavatorA";
-    private const string L = "MeshLOD0";
+    private const string Prefix = "ExcavatorA";
+    private const string Suffix = "MeshLOD0";
 
     private readonly Transform _tracks, _boom, _arm, _bucket;
     private readonly Quaternion _boomRest, _armRest, _bucketRest;
@@ -26,24 +27,24 @@ internal class ModelRig {
     internal Transform Turret => _turret.Count > 0 ? _turret[0].Item1 : null;
 
     //(part, position at rest, rotation at rest), relative to the turret pivot
-    private readonly System.Collections.Generic.List<(Transform, Vector3, Quaternion)> _turret = new();
+    private readonly List<(Transform, Vector3, Quaternion)> _turret = new();
     // The bucket's end plates turn with the bucket on top of their rest orientation.
-    private readonly System.Collections.Generic.List<(Transform, Vector3, Quaternion)> _bucketLinks = new();
+    private readonly List<(Transform, Vector3, Quaternion)> _bucketLinks = new();
     //(housing, rod, part carrying the pin, pin in that part's space, housing
     //rest rotation, rod rest position, rod length in housing space)
-    private readonly System.Collections.Generic.List<(Transform, Transform, Transform, Vector3, Quaternion, Vector3, float)> _pistons = new();
+    private readonly List<(Transform, Transform, Transform, Vector3, Quaternion, Vector3, float)> _pistons = new();
 
     internal ModelRig(Transform root)
     {
-        var named = new System.Collections.Generic.Dictionary<string, Transform>();
+        var named = new Dictionary<string, Transform>();
         foreach (var t in root.GetComponentsInChildren<Transform>(true))
             named[t.name] = t;
 
-        Transform bf(string part) => named.TryGetValue(P + part + L, out var t) ? t : null;
-        _tracks = bf("BottomA");
-        _boom = bf("Boom");
-        _arm = bf("Arm");
-        _bucket = bf("Bucket");
+        Transform Part(string part) => named.TryGetValue(Prefix + part + Suffix, out var t) ? t : null;
+        _tracks = Part("BottomA");
+        _boom = Part("Boom");
+        _arm = Part("Arm");
+        _bucket = Part("Bucket");
         Complete = _tracks && _boom && _arm && _bucket;
         if (!Complete)
         {
@@ -57,12 +58,12 @@ internal class ModelRig {
 
         foreach (var part in new[] { "MainExcavator", "Indoor", "LampAHolder", "LampA", "LampBHolder", "LampB" })
         {
-            var t = bf(part);
+            var t = Part(part);
             if (t is not null) _turret.Add((t, t.localPosition, t.localRotation));
         }
         foreach (var part in new[] { "BucketTopPivot", "BucketLowerPivot" })
         {
-            var t = bf(part);
+            var t = Part(part);
             if (t is not null) _bucketLinks.Add((t, t.localPosition, t.localRotation));
         }
 
@@ -74,8 +75,8 @@ internal class ModelRig {
                    ("ArmPistonBase", "ArmPiston", _arm),
                    ("BucketPistonBase", "BucketPiston", _bucket) })
         {
-            var b = bf(basePart);
-            var r = bf(rodPart);
+            var b = Part(basePart);
+            var r = Part(rodPart);
             if (b is null || r is null) continue;
 
             var rodMesh = r.GetComponent<MeshFilter>()?.sharedMesh;

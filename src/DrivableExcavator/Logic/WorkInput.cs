@@ -34,7 +34,7 @@ namespace DrivableExcavator.Logic
         {
             // Example: delta 20 at 0.5 degrees a unit is 10, but speed 30 with dt 0.1 caps it at
             // 3.
-            float By(float d, float a, PartLimit part, float baseDt) => Math.Clamp(d * a, -part.Speed * baseDt, part.Speed * baseDt);
+            float By(float delta, float perUnit, PartLimit part, float dt) => Math.Clamp(delta * perUnit, -part.Speed * dt, part.Speed * dt);
 
             if (cabHeld)
             {

@@ -121,7 +121,7 @@ namespace DrivableExcavator
                 new ConfigDescription("Realistic = slow like a real excavator (see RealisticSpeedFactor). Fun = as fast as the golf cart.", null, "HostDecides"));
             RealisticSpeedFactor = Config.Bind("General", "RealisticSpeedFactor", 0.35f,
                 new ConfigDescription("Realistic mode: share of the golf cart's top speed (its pull per tonne stays), 1 = golf cart. Default 0.35 (about 5 m/s). Advised: 0.1 to 1.", null, "HostDecides"));
- 
+
             TurretBoomButton = Config.Bind("Controls", "TurretBoomButton", VehicleButton.HandBrake,
                 "While driving, hold this vehicle button of the game: steer = turn the cab, accelerate/reverse = raise/lower the boom. The excavator does not drive meanwhile.");
             ArmBucketButton = Config.Bind("Controls", "ArmBucketButton", VehicleButton.Boost,
@@ -289,7 +289,7 @@ namespace DrivableExcavator
             FullLogging = Config.Bind("Debug", "FullLogging", false,
                 "True = the BepInEx log gets every step useful to diagnose a problem (excavators found, vehicle created, seat moved, angles sent, save written, search cost). "
                 + "False = only loading, version and errors.");
-           QuietSoundDb = F("Debug", "QuietSoundDb", -40f, "With FullLogging: a warning is written when one of the excavator's sounds plays for a while and its level stays under this many decibels (it is then almost silent). Default -40. Advised: -60 to -20.");
+            QuietSoundDb = F("Debug", "QuietSoundDb", -40f, "With FullLogging: a warning is written when one of the excavator's sounds plays for a while and its level stays under this many decibels (it is then almost silent). Default -40. Advised: -60 to -20.");
 
             // Runs after every setting is bound, so the FullLogging entry passed in already
             // exists.

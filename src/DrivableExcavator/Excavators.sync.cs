@@ -20,13 +20,13 @@ public partial class Excavators
         // as its target.
         while (Lobby.TryReceive(out _, out var text))
         {
-            var w = text.Split(' ');
+            var words = text.Split(' ');
             // A message with a bad network id or angles that are not numbers is skipped.
-            var a = new float[4];
-            bool F(int i) => float.TryParse(w[i + 2], NumberStyles.Float, CultureInfo.InvariantCulture, out a[i]);
-            if (w.Length != 6 || w[0] != Message || !ulong.TryParse(w[1], out var id) || !(F(0) && F(1) && F(2) && F(3))) continue;
+            var angles = new float[4];
+            bool Angle(int i) => float.TryParse(words[i + 2], NumberStyles.Float, CultureInfo.InvariantCulture, out angles[i]);
+            if (words.Length != 6 || words[0] != Message || !ulong.TryParse(words[1], out var id) || !(Angle(0) && Angle(1) && Angle(2) && Angle(3))) continue;
             foreach (var d in _made)
-                if (d.NetId == id && d != driven) d.Target = new Joints(a[0], a[1], a[2], a[3]);
+                if (d.NetId == id && d != driven) d.Target = new Joints(angles[0], angles[1], angles[2], angles[3]);
         }
         // Sent: at 4 a second, every 0.25 s while someone drives here in a lobby.
         bool sending = driven != null && Lobby.InLobby;

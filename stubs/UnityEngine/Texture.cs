@@ -64,7 +64,7 @@ public sealed class Texture2D : Texture
     /// <summary>Every pixel, row by row from the bottom.</summary>
     public void SetPixels32(Color32[] colors)
     {
-        byte[] unused = Data;
+        _ = Data;   // throws once no longer readable
         for (int i = 0; i < colors.Length; i++) Put(i * PixelSize, colors[i]);
     }
 
@@ -85,7 +85,7 @@ public sealed class Texture2D : Texture
     /// <summary>Uploads the pixels; makeNoLongerReadable drops the CPU copy for good.</summary>
     public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
     {
-        byte[] unused = Data;
+        _ = Data;   // throws once no longer readable
         if (makeNoLongerReadable) _data = null;
     }
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J6 to J13: what the drivable excavator does while it is driven.
+// What the drivable excavator does while it is driven.
 public class DriveTests
 {
     private static float Speed(Excavators.Drivable d) => Vector3.Dot(d.Cart._rigidbody.velocity, d.Cart.transform.forward);

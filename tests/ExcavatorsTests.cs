@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J2 to J5: the world's excavators found, made drivable, their seats and physics changed by the settings.
+// The world's excavators found, made drivable, their seats and physics changed by the settings.
 public class ExcavatorsTests
 {
     [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// How the manager joins the first commit's parts: what each part is handed while the game runs.
+// How the manager joins the mod's parts: what each part is handed while the game runs.
 public class JoinsTests
 {
     [Fact]

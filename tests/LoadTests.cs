@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J1: the plug-in loads.
+// The plug-in loads.
 public class LoadTests
 {
     [Fact]

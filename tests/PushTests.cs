@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J14: boom, arm and bucket pressing into the ground push the machine; deeper moves are refused.
+// Boom, arm and bucket pressing into the ground push the machine; deeper moves are refused.
 public class PushTests
 {
     private static float Pitch(Excavators.Drivable d) => Vector3.Angle(d.Cart.transform.up, Vector3.up);

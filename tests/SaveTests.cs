@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J15: where each excavator was driven and its pose are saved with the game and restored.
+// Where each excavator was driven and its pose are saved with the game and restored.
 public class SaveTests
 {
     [Fact]

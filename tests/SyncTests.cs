@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DrivableExcavator.Tests;
 
-// J16: the driven excavator's angles go to the other players, who see them smoothed.
+// The driven excavator's angles go to the other players, who see them smoothed.
 public class SyncTests
 {
     [Fact]
